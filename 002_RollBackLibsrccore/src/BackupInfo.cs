@@ -32,6 +32,7 @@ namespace RollBackLib.src.core
 
 		public enum LastRunResult
 		{
+			NEVER_RUN,
 			FAILED,
 			ABORTED,
 			FINISHED

@@ -232,7 +232,7 @@ namespace RollBackLib.src.core {
                                 // binfo is non-null only if this job was started; waiting here
                                 // keeps scheduled jobs strictly sequential.
                                 if (binfo != null) {
-                                    this.m_threadedBackup.waitForJobToFinish();
+                                    m_threadedBackup.waitForJobToFinish();
                                     log.Debug("Finished scheduled operation");
                                 }
                                 // Cleared so a later job skipped because a backup was already
