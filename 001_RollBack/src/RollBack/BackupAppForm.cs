@@ -324,7 +324,7 @@ namespace RollBack
             // 
             // m_mainMenuStrip
             // 
-            m_mainMenuStrip.Dock = DockStyle.None;
+            m_mainMenuStrip.Dock = DockStyle.Top;
             m_mainMenuStrip.GripStyle = ToolStripGripStyle.Visible;
             m_mainMenuStrip.Items.AddRange(new ToolStripItem[] {
             fileToolStripMenuItem,
@@ -371,12 +371,14 @@ namespace RollBack
             saveToolStripMenuItem.Name = "saveToolStripMenuItem";
             saveToolStripMenuItem.Size = new Size(223, 22);
             saveToolStripMenuItem.Text = "&Save";
+            saveToolStripMenuItem.Click += new EventHandler(saveToolStripButton_Click);
             // 
             // preferencesToolStripMenuItem
             // 
             preferencesToolStripMenuItem.Name = "preferencesToolStripMenuItem";
             preferencesToolStripMenuItem.Size = new Size(223, 22);
             preferencesToolStripMenuItem.Text = "&Preferences";
+            preferencesToolStripMenuItem.Click += new EventHandler(optionsToolStripMenuItem_Click);
             // 
             // toolStripSeparator1
             // 
@@ -636,7 +638,6 @@ namespace RollBack
             // 
             // m_mainToolStripContainer.TopToolStripPanel
             // 
-            m_mainToolStripContainer.TopToolStripPanel.Controls.Add(m_mainMenuStrip);
             m_mainToolStripContainer.TopToolStripPanel.Controls.Add(m_mainToolStrip);
             // 
             // m_driveAndBackupsetPanel
@@ -654,6 +655,9 @@ namespace RollBack
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(1187, 631);
             Controls.Add(m_mainToolStripContainer);
+            // The menu docks on the form itself: Mono sizes a ToolStripPanel for one row only, which
+            // would hide the toolbar below the menu.
+            Controls.Add(m_mainMenuStrip);
             Icon = ((Icon)(resources.GetObject("$this.Icon")));
             MainMenuStrip = m_mainMenuStrip;
             Name = "BackupAppForm";

@@ -5,7 +5,6 @@ using System.IO;
 
 using RollBackLib.src;
 using RollBackLib.src.utils;
-using RollBackLib.src.wsh;
 using RollBack.src;
 using RollBack.src.ui;
 using log4net;

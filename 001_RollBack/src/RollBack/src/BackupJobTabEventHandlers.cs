@@ -2,9 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using RollBackLib.src;
-using RollBackLib.src.BackupUtilities;
-using RollBackUI.src.Configuration;
-using RollBackLib.src.Logging;
 
 namespace RollBack.src
 {

@@ -145,7 +145,7 @@ namespace RollBack.src.ui {
              else 
              {
                  // A null binfo always resets the buttons and bar to the not-started state.
-                 this.changeButtonStates(BackupInfo.RunStatus.NotStarted);
+                 this.changeButtonStates(BackupInfo.RunStatus.NotRunning);
              }
         }
         
@@ -203,7 +203,7 @@ namespace RollBack.src.ui {
         {         
             switch (status)
             {
-               case BackupInfo.RunStatus.NotStarted:
+               case BackupInfo.RunStatus.NotRunning:
 
                   this.m_startButton.Text = " Start ";
                   this.m_stopButton.Enabled = false;

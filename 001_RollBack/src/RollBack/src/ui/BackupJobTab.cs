@@ -249,7 +249,7 @@ namespace RollBack.src.ui
             String lastRunResultString = "";
             // Reads m_backupJob rather than the job argument, so setJob must assign m_backupJob
             // before calling this.
-            if (m_backupJob.m_lastRunSuccess == BackupInfo.LastRunResult.eLAST_RUN_NONE)
+            if (m_backupJob.m_lastRunSuccess == BackupInfo.LastRunResult.NEVER_RUN)
             {
                 lastRunResultString = "Backup job was never run.";
             }
@@ -258,13 +258,13 @@ namespace RollBack.src.ui
                 string for_date = "";
                 switch (m_backupJob.m_lastRunSuccess)
                 {
-                    case BackupInfo.LastRunResult.eLAST_RUN_FAIL:
+                    case BackupInfo.LastRunResult.FAILED:
                         for_date = " Failed ";
                         break;
-                    case BackupInfo.LastRunResult.eLAST_RUN_SUCCESS:
+                    case BackupInfo.LastRunResult.FINISHED:
                         for_date = " Success ";
                         break;
-                    case BackupInfo.LastRunResult.eLAST_RUN_ABORT:
+                    case BackupInfo.LastRunResult.ABORTED:
                         for_date = " Aborted by user";
                         break;
                 }
@@ -314,7 +314,6 @@ namespace RollBack.src.ui
                     break;
 
                 case CurrentOperation.eOP_DONE:
-                case CurrentOperation.eOP_ABORTED:
                     ImageIndex = ImageResources.Indexes.m_playButtonDisabledImage;
                     Text = m_backupJob.m_Id.m_Name;
                     runningStatus = "Not Running\r\n";

@@ -71,11 +71,10 @@ namespace RollBack.src.ui
             BackupJobTab tab = (BackupJobTab)tabPage;
             if (tab != null)            
             {
-                // ThreadStarting counts as running, so the tab turns green as soon as a backup
-                // thread is being started, before it reports BackupRunning.
+                // The job is Running from the moment its run is registered, so the tab turns
+                // green as soon as a backup thread is being started.
                 BackupInfo.RunStatus status = tab.getBackupJob().m_RunningStatus;
-                bool running = ((status == BackupInfo.RunStatus.BackupRunning)
-                        || (status == BackupInfo.RunStatus.ThreadStarting));
+                bool running = (status == BackupInfo.RunStatus.Running);
                 if (running)
                 {
                     backupInProgress = true; 
@@ -266,7 +265,7 @@ namespace RollBack.src.ui
             if (selectedTab != null)
             {
                 AdvancedDialogForm form = new AdvancedDialogForm();
-                BackupSchedule schedInfo = selectedTab.getBackupJob().m_JobSchedule;
+                JobSchedule schedInfo = selectedTab.getBackupJob().m_JobSchedule;
                 form.updateForm(selectedTab, selectedTab.getBackupJob(), false);                
                 // Display action copy/pop-up dialog                
                 DialogResult res = form.ShowDialog();                
@@ -397,7 +396,7 @@ namespace RollBack.src.ui
                 int exitCode = 0;
                 switch (dresult)
                 {
-                    case JobManager.DResult.ERROR:
+                    case JobManager.DResult.GotException:
                         Exception e = (Exception)data;
                         log.Warn("Caught an exception when trying to load file <" + file + ">", e);
                         AppUI.ShowException("Application will continue without loading previous backup jobs.\r\n" +
@@ -405,7 +404,7 @@ namespace RollBack.src.ui
                         exitCode = 1;
                         break;
 
-                    case JobManager.DResult.INFO:
+                    case JobManager.DResult.LogMsg:
                         log.Info((String)data);                        
                         exitCode = 0;                        
                         break;
@@ -418,6 +417,8 @@ namespace RollBack.src.ui
             lock (m_backupRunner.m_JobManager)
             {
                 JobManager jm = m_backupRunner.m_JobManager;
+                // The tabs of the jobs loaded before go with them, so only this file's jobs show.
+                m_backupSetTabs.TabPages.Clear();
                 jm.LoadSavedBackupSets(file, callback);
                 // One tab is created for each job in the manager's list after loading.
                 foreach (BackupJob job in jm.m_BackupJobList)

@@ -212,7 +212,7 @@ namespace RollBack.src.ui
                 // the backup view.
                 m_restoreViewData.RootDisplayNodePath = jobName + @"\";
                 m_restoreViewData.m_restoreDir = job.getFinalDestinationDir();
-                m_restoreViewPanel.RefreshRootNode(RefreshFlags.Selection);   // only want to update root
+                m_restoreViewPanel.RefreshRootNode(1);   // only want to update root
             }
         }
 
@@ -501,16 +501,16 @@ namespace RollBack.src.ui
                         }
                     }
 
-                    BackupInfo.BackupType bt = BackupInfo.BackupType.FullBackup;
+                    BackupInfo.BackupType bt = BackupInfo.BackupType.BACKUP;
                     // The selected top tab decides the mode. Starting while the restore view is
-                    // shown runs a RestoreTest over m_RestorePathList instead of a backup.
+                    // shown runs a RESTORE over m_RestorePathList instead of a backup.
                     if (m_explorerTabControl.SelectedTab == m_restoreViewTab)
                     {
-                        bt = BackupInfo.BackupType.RestoreTest;
+                        bt = BackupInfo.BackupType.RESTORE;
                     }
 
                     List<BackupItem> backupList = null;
-                    if (bt == BackupInfo.BackupType.RestoreTest)
+                    if (bt == BackupInfo.BackupType.RESTORE)
                     {
                         DialogResult dr = AppUI.ShowMessage("You have chosen to perform a resotre operation\r\nThis will copy files and folders from your backup to the original location\r\n\r\nDo you want to continue?",
                             MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -689,7 +689,7 @@ namespace RollBack.src.ui
 
                         // A delete run uses the job's backup path list and its final destination,
                         // the same inputs as a backup.
-                        BackupInfo bInfo = new BackupInfo(backupPaths, destDir, BackupInfo.BackupType.DeleteBackup, backupJob, this.statusUpdateHandler);
+                        BackupInfo bInfo = new BackupInfo(backupPaths, destDir, BackupInfo.BackupType.DELETE_BACKUP, backupJob, this.statusUpdateHandler);
                         m_backupSetComposite.startButtonClick(bInfo);
                     }
                     else

@@ -1,0 +1,44 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace RollBack.src.ui.Dialogs
+{
+    /// <summary>
+    /// Confirms the removal of a job, and asks whether its backed-up data goes too.
+    /// </summary>
+    public class DeleteJobDialog : Form
+    {
+        public CheckBox m_deleteBackedUpDataCheckbox = new CheckBox();
+        private Label m_message = new Label();
+
+        public DeleteJobDialog()
+        {
+            Text = "Delete Backup Job";
+            Size = new Size(480, 200);
+            StartPosition = FormStartPosition.CenterParent;
+            m_message.Dock = DockStyle.Fill;
+            m_deleteBackedUpDataCheckbox.Text = "Also delete the backed-up data";
+            m_deleteBackedUpDataCheckbox.AutoSize = true;
+            Button okButton = new Button();
+            okButton.Text = "OK";
+            okButton.DialogResult = DialogResult.OK;
+            Button cancelButton = new Button();
+            cancelButton.Text = "Cancel";
+            cancelButton.DialogResult = DialogResult.Cancel;
+            FlowLayoutPanel buttons = new FlowLayoutPanel();
+            buttons.Dock = DockStyle.Bottom;
+            buttons.AutoSize = true;
+            buttons.Controls.AddRange(new Control[] { okButton, cancelButton, m_deleteBackedUpDataCheckbox });
+            Controls.Add(m_message);
+            Controls.Add(buttons);
+            AcceptButton = okButton;
+            CancelButton = cancelButton;
+        }
+
+        public DialogResult showDeleteJobDialog(string msg)
+        {
+            m_message.Text = msg;
+            return ShowDialog();
+        }
+    }
+}
