@@ -312,7 +312,7 @@ namespace RollBack.src.ui
                     {
                         // Reset here so a job started by the scheduler, which does not pass
                         // through startBackupJob, shows its errors again.
-                        m_showExceptions = false;  // prepare for new jobs
+                        m_showExceptions = true;  // prepare for new jobs
                         // add status to history.  successful or not
                         if (m_jobHistoryTab != null)
                         {

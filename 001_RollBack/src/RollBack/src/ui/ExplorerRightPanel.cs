@@ -333,10 +333,10 @@ namespace RollBack.src.ui
             for (int i = indexes.Count - 1; i >= 0; --i)
             {
                 int index = indexes[i];
-                string filename = m_fileListView.Items[i].Text;
+                string filename = m_fileListView.Items[index].Text;
                 if (m_panelViewMode == ViewMode.BACKUP_MODE)
                 {
-                    if (i < m_backupList.Count)
+                    if (index < m_backupList.Count)
                     {
                         m_fileListView.Items.RemoveAt(indexes[i]);
                         m_backupList.RemoveAt(index);
@@ -354,7 +354,7 @@ namespace RollBack.src.ui
                 }
                 else if (m_panelViewMode == ViewMode.RESTORE_MODE)
                 {
-                    if (i < m_restoreList.Count)
+                    if (index < m_restoreList.Count)
                     {
                         m_fileListView.Items.RemoveAt(indexes[i]);
                         m_restoreList.RemoveAt(index);
