@@ -27,6 +27,7 @@ namespace RollBack.src.ui
             Controls.Add(m_statusText);
             Controls.Add(okButton);
             AcceptButton = okButton;
+            ActiveControl = okButton;
         }
 
         public void setStatus(string msg, BackupInfo binfo)

@@ -20,7 +20,9 @@ namespace RollBack.src.ui
         protected override void Append(LoggingEvent loggingEvent)
         {
             LogMessageViewer viewer = m_LogMessageViewer;
-            if (!m_disabled && viewer != null && viewer.IsHandleCreated)
+            // The viewer's tab may not have been shown yet: the lines go through the first of its
+            // parents that has a window handle.
+            if (!m_disabled && viewer != null)
             {
                 string line = RenderLoggingEvent(loggingEvent);
                 viewer.BeginInvoke((MethodInvoker)delegate { viewer.addLogMessage(line); });

@@ -25,6 +25,15 @@ namespace RollBack.src.ui.ExplorerView
             m_rightData = new RightPanelData();
         }
 
+        /// <summary>
+        /// The tree joins its nodes with "\", so below the drive "/" a folder is "/\tmp", which
+        /// is the folder /tmp.
+        /// </summary>
+        public static string toDiskPath(string treePath)
+        {
+            return treePath.Replace("/\\", "/");
+        }
+
         public class LeftPanelData
         {
             public bool m_allowDrag;
@@ -38,7 +47,7 @@ namespace RollBack.src.ui.ExplorerView
                 }
                 else
                 {
-                    expandDir(node, edata, node.FullPath.Substring(edata.RootDisplayNodePath.Length));
+                    expandDir(node, edata, toDiskPath(node.FullPath.Substring(edata.RootDisplayNodePath.Length)));
                 }
             }
 
@@ -83,7 +92,7 @@ namespace RollBack.src.ui.ExplorerView
             public virtual List<ListViewItem> expandNode(ExplorerData edata, string dir, bool checkAll)
             {
                 List<ListViewItem> items = new List<ListViewItem>();
-                foreach (FileSystemInfo entry in new DirectoryInfo(dir).GetFileSystemInfos())
+                foreach (FileSystemInfo entry in new DirectoryInfo(toDiskPath(dir)).GetFileSystemInfos())
                 {
                     FileInfo file = entry as FileInfo;
                     ListViewItem item = new ListViewItem(new string[] {
@@ -106,7 +115,7 @@ namespace RollBack.src.ui.ExplorerView
 
             public ListViewItem createItem(string path, bool fullPath)
             {
-                return new ListViewItem(path.Trim());
+                return new ListViewItem(toDiskPath(path.Trim()));
             }
         }
     }
