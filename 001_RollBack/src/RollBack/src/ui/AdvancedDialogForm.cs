@@ -73,6 +73,7 @@ namespace RollBack.src.ui
             addRow("Exclude files", m_excludeFilesText);
             addRow("Include folders", m_includeFoldersText);
             addRow("Exclude folders", m_excludeFoldersText);
+            m_emailList.CheckOnClick = true;
             addRow("E-mail when done", m_emailList);
             addRow("", m_extraLoggingCheck, "Extra logging");
             addRow("", m_overwriteNewerCheck, "Overwrite newer files in the backup");
