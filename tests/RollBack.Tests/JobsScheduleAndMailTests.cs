@@ -90,7 +90,7 @@ namespace RollBack.Tests
         {
             SmtpListener listener = new SmtpListener();
             EmailTables.useFolder(m_temp.m_path);
-            EmailTables.saveAccount("me@example.org", "pw", listener);
+            EmailTables.saveAccount("me@example.org", "pw", listener.m_port);
 
             EmailAndSmtpTable.SendEmail("Backup Job 'Docs' Finished", "<b>All done</b>", " for job 'Docs'", "me@example.org");
 

@@ -204,13 +204,13 @@ namespace RollBack.Tests
         }
 
         /// <summary>
-        /// Saves an account that sends through the listener.
+        /// Saves an account that sends through a server on 127.0.0.1.
         /// </summary>
-        public static void saveAccount(string emailId, string password, SmtpListener listener)
+        public static void saveAccount(string emailId, string password, int port)
         {
             EmailAndSmtpTable table = new EmailAndSmtpTable();
-            table.addSMTPEntry(new SMTPEntry("127.0.0.1", "" + listener.m_port, "false"));
-            table.addEmailEntry(new EmailEntry(emailId, password, "127.0.0.1:" + listener.m_port));
+            table.addSMTPEntry(new SMTPEntry("127.0.0.1", "" + port, "false"));
+            table.addEmailEntry(new EmailEntry(emailId, password, "127.0.0.1:" + port));
             EmailAndSmtpTable.save(table);
         }
     }

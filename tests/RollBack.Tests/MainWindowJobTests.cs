@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using RollbackLib.src.utils;
+using RollBack.src.ui;
+using RollBack.src.ui.Dialogs;
+using RollBackLib.src.core;
+using RollBackLib.src.utils;
+using Xunit;
+
+namespace RollBack.Tests
+{
+    /// <summary>
+    /// The jobs as the main window shows and changes them.
+    /// </summary>
+    public class MainWindowJobTests : IDisposable
+    {
+        private readonly TempFolder m_temp = new TempFolder();
+        private readonly string m_dest;
+
+        public MainWindowJobTests()
+        {
+            m_dest = Path.Combine(m_temp.m_path, "backups");
+            EmailTables.useFolder(m_temp.m_path);
+        }
+
+        public void Dispose()
+        {
+            m_temp.Dispose();
+        }
+
+        [Fact]
+        public void MainPanel_OnAProfileOfTwoJobs_ShowsTheirTwoJobTabs()
+        {
+            string profile = MainPanel.saveProfile(Jobs.create(m_dest, "Documents"), Jobs.create(m_dest, "Pictures"));
+
+            using (MainPanel main = new MainPanel(profile))
+            {
+                Assert.Equal(new[] { "Documents", "Pictures" }, main.tabCaptions());
+            }
+        }
+
+        [Fact]
+        public void NewJob_RefusesAnEmptyNameAndATakenOne_AndAddsATabForANewName()
+        {
+            using (MainPanel main = new MainPanel(MainPanel.saveProfile(Jobs.create(m_dest, "Music"))))
+            {
+                Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> steps = Ui.answer(
+                    Ui.on<AdvancedDialogForm>(f => Ui.call(f, "okButtonClick", null, EventArgs.Empty)),
+                    Ui.onMessage(DialogResult.OK),
+                    Ui.on<AdvancedDialogForm>(f => { Ui.get<TextBox>(f, "m_nameText").Text = "Photos"; Ui.call(f, "okButtonClick", null, EventArgs.Empty); }));
+                main.m_panel.createNewBackupJob();
+                Assert.Empty(steps);
+
+                steps = Ui.answer(
+                    Ui.on<AdvancedDialogForm>(f => { Ui.get<TextBox>(f, "m_nameText").Text = "music"; Ui.call(f, "okButtonClick", null, EventArgs.Empty); }),
+                    Ui.onMessage(DialogResult.OK));
+                main.m_panel.createNewBackupJob();
+                Assert.Empty(steps);
+
+                Assert.Equal(new[] { "Music", "Photos" }, main.tabCaptions());
+                BackupJob added = main.select("Photos").getBackupJob();
+                Assert.Contains(added, main.m_panel.m_backupRestoreRunner.m_JobManager.m_BackupJobList);
+                Assert.Equal(AppUtils.getDefaultBackupLocation(Application.UserAppDataRegistry), added.m_DestDir);
+                Assert.Empty(added.m_EmailList);
+            }
+        }
+
+        [Fact]
+        public void JobSettings_OkChangesTheJob_CancelLeavesIt()
+        {
+            EmailTables.saveAccount("me@example.org", "pw", 2525);
+            using (MainPanel main = new MainPanel(MainPanel.saveProfile(Jobs.create(m_dest, "Docs"))))
+            {
+                BackupJob job = main.select("Docs").getBackupJob();
+                Ui.answer(Ui.on<AdvancedDialogForm>(f =>
+                {
+                    Ui.get<CheckBox>(f, "m_scheduleEnabledCheck").Checked = true;
+                    Ui.get<ComboBox>(f, "m_howOftenCombo").SelectedIndex = 1;
+                    Ui.get<ComboBox>(f, "m_timeOfDayCombo").SelectedIndex = 22;
+                    Ui.get<ComboBox>(f, "m_dayOfWeekCombo").SelectedIndex = 5;
+                    Ui.get<TextBox>(f, "m_includeFilesText").Text = "*.doc\r\n*.txt";
+                    Ui.get<TextBox>(f, "m_excludeFoldersText").Text = "tmp";
+                    Ui.get<CheckedListBox>(f, "m_emailList").SetItemChecked(0, true);
+                    Ui.get<CheckBox>(f, "m_synchronizeCheck").Checked = true;
+                    Ui.get<CheckBox>(f, "m_enabledCheck").Checked = false;
+                    Ui.call(f, "okButtonClick", null, EventArgs.Empty);
+                }));
+                main.composite.advancedButtonClick(null, EventArgs.Empty);
+
+                Assert.Equal("Weekly at 10 PM on Friday", job.m_JobSchedule.getScheduleString());
+                Assert.Equal(new[] { "*.doc", "*.txt" }, job.m_includeFilePattern.m_Expressions);
+                Assert.Equal(new[] { "tmp" }, job.m_excludeFolderPattern.m_Expressions);
+                Assert.Equal(new[] { "me@example.org" }, job.m_EmailList);
+                Assert.True(job.m_SynchronizeBackups);
+                Assert.False(job.m_Enabled);
+
+                Ui.answer(Ui.on<AdvancedDialogForm>(f =>
+                {
+                    Ui.get<TextBox>(f, "m_destinationText").Text = "/elsewhere";
+                    Ui.get<CheckBox>(f, "m_scheduleEnabledCheck").Checked = false;
+                    f.DialogResult = DialogResult.Cancel;
+                }));
+                main.composite.advancedButtonClick(null, EventArgs.Empty);
+
+                Assert.Equal(m_dest, job.m_DestDir);
+                Assert.True(job.m_JobSchedule.m_Enabled);
+            }
+        }
+
+        /// <summary>
+        /// A drop as the explorer panes make it: the source's hash, then the dropped paths.
+        /// </summary>
+        private static void drop(BackupJobTab tab, params string[] paths)
+        {
+            DataObject data = new DataObject(DataFormats.Text, "1, " + string.Join(", ", paths));
+            Ui.call(tab.m_FileList.m_fileListView, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+        }
+
+        [Fact]
+        public void DropsOntoAJobsList_AddItemsChecked_AndTheListMenuAndDeleteKeyActOnThem()
+        {
+            using (MainPanel main = new MainPanel(MainPanel.saveProfile(Jobs.create(m_dest, "Docs"))))
+            {
+                BackupJobTab tab = main.select("Docs");
+                ListView list = tab.m_FileList.m_fileListView;
+
+                drop(tab, "/home/u/a", "/home/u/b", "/home/u/c");
+
+                Assert.Equal(new[] { "/home/u/a", "/home/u/b", "/home/u/c" }, tab.getBackupJob().m_BackupPathList.Select(i => i.m_path));
+                Assert.All(list.Items.Cast<ListViewItem>(), i => Assert.True(i.Checked));
+                list.Items[1].Selected = true;
+                tab.disableItem(null, EventArgs.Empty);
+                Assert.False(list.Items[1].Checked);
+                Assert.Equal(System.Drawing.Color.Gray, list.Items[1].ForeColor);
+                tab.toggleEnableDisableItem(null, EventArgs.Empty);
+                Assert.Equal(new[] { false, true, false }, list.Items.Cast<ListViewItem>().Select(i => i.Checked));
+                tab.enableItem(null, EventArgs.Empty);
+                tab.removeFromBackupRestore(null, EventArgs.Empty);
+                list.Items[0].Selected = true;
+                Ui.call(list, "OnKeyUp", new KeyEventArgs(Keys.Delete));
+
+                main.composite.updateAndSaveAllBackupJobs();
+                BackupItem left = Assert.Single(tab.getBackupJob().m_BackupPathList);
+                Assert.Equal("/home/u/c", left.m_path);
+                Assert.False(left.m_enabled);
+            }
+        }
+
+        [Fact]
+        public void RestoreTab_ShowsTheJobsBackup_AndItsDropsFillTheRestoreList()
+        {
+            BackupJob job = Jobs.create(m_dest, "Docs", "/home/u/docs");
+            Directory.CreateDirectory(Jobs.backedUp(job, "/home/u/docs"));
+            using (MainPanel main = new MainPanel(MainPanel.saveProfile(job)))
+            {
+                BackupJobTab tab = main.select("Docs");
+                main.selectView("m_restoreViewTab");
+                Explorer2PaneView restoreView = Ui.get<Explorer2PaneView>(main.m_panel, "m_restoreViewPanel");
+                TreeNode root = restoreView.m_leftPanel.getCDriveNode("Docs");
+                Assert.Equal("home", root.Nodes[0].Text);
+
+                drop(tab, restoreView.m_rightPanel.m_explorerViewData.m_rightData.getPathOnDisk(restoreView.m_rightPanel.m_explorerViewData) + "home\\u");
+                main.composite.updateAndSaveAllBackupJobs();
+
+                string restoreItem = Assert.Single(tab.getBackupJob().m_RestorePathList).m_path;
+                Assert.Equal(job.getFinalDestinationDir() + "\\home\\u", restoreItem);
+                Assert.Equal("/home/u/docs", Assert.Single(tab.getBackupJob().m_BackupPathList).m_path);
+                main.selectView("m_backupViewTab");
+                Assert.Equal("/home/u/docs", tab.m_FileList.m_fileListView.Items[0].Text);
+            }
+        }
+
+        [Fact]
+        public void SavedJobs_AreBackAfterARestart_WithTheirItemsRestoreListsAndSettings()
+        {
+            string profile = MainPanel.saveProfile(Jobs.create(m_dest, "Docs"));
+            using (MainPanel main = new MainPanel(profile))
+            {
+                BackupJobTab tab = main.select("Docs");
+                drop(tab, "/home/u/a");
+                tab.m_FileList.switchToRestoreList();
+                drop(tab, m_dest + "\\Docs\\home\\u\\a");
+                tab.getBackupJob().m_JobSchedule.m_Enabled = true;
+                main.composite.updateAndSaveAllBackupJobs();
+            }
+
+            using (MainPanel main = new MainPanel(profile))
+            {
+                BackupJob job = main.select("Docs").getBackupJob();
+                Assert.Equal("/home/u/a", Assert.Single(job.m_BackupPathList).m_path);
+                Assert.Equal(m_dest + "\\Docs\\home\\u\\a", Assert.Single(job.m_RestorePathList).m_path);
+                Assert.True(job.m_JobSchedule.m_Enabled);
+            }
+        }
+
+        [Fact]
+        public void OpeningAnotherProfile_ShowsOnlyItsJobs_AndALaterSaveWritesToIt()
+        {
+            string other = Path.Combine(m_temp.m_path, "other.xml");
+            XMLUtils.SaveObjectToXML(other, new List<BackupJob> { Jobs.create(m_dest, "Other") });
+            string profile = MainPanel.saveProfile(Jobs.create(m_dest, "Docs"), Jobs.create(m_dest, "Music"));
+            using (MainPanel main = new MainPanel(profile))
+            {
+                main.m_panel.LoadSavedBackupSets(other);
+                Assert.Equal(new[] { "Other" }, main.tabCaptions());
+                Assert.Equal(other, main.m_panel.getCurrentBackupProfile());
+
+                drop(main.select("Other"), "/home/u/other");
+                main.composite.updateAndSaveAllBackupJobs();
+            }
+
+            Assert.Equal("/home/u/other", Assert.Single(BackupJob.LoadBackupSets(other)).m_BackupPathList[0].m_path);
+            Assert.Equal(2, BackupJob.LoadBackupSets(profile).Count);
+        }
+
+        [Fact]
+        public void DeleteJob_KeepsTheBackedUpData_UnlessAskedToDeleteIt()
+        {
+            string source = m_temp.file("data/a.txt", "a");
+            BackupJob kept = Jobs.create(m_dest, "Kept", source);
+            BackupJob removed = Jobs.create(m_dest, "Removed", source);
+            using (MainPanel main = new MainPanel(MainPanel.saveProfile(kept, removed)))
+            {
+                foreach (BackupJob job in main.m_panel.m_backupRestoreRunner.m_JobManager.m_BackupJobList)
+                {
+                    Jobs.run(job, BackupInfo.BackupType.BACKUP, new RunRecorder());
+                }
+
+                main.select("Kept");
+                Ui.answer(Ui.on<DeleteJobDialog>(f => f.DialogResult = DialogResult.OK));
+                main.m_panel.closeBackupJob();
+                Assert.Equal(new[] { "Removed" }, main.tabCaptions());
+                Assert.True(File.Exists(Jobs.backedUp(kept, source)));
+
+                main.select("Removed");
+                Ui.answer(Ui.on<DeleteJobDialog>(f => { f.m_deleteBackedUpDataCheckbox.Checked = true; f.DialogResult = DialogResult.OK; }));
+                main.m_panel.closeBackupJob();
+                Ui.pumpUntil(() => main.tabCaptions().Count == 0);
+
+                Assert.False(Directory.Exists(Jobs.backedUp(removed, "/")));
+                Assert.Empty(main.m_panel.m_backupRestoreRunner.m_JobManager.m_BackupJobList);
+            }
+        }
+    }
+}
