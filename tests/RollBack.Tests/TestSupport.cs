@@ -140,11 +140,12 @@ namespace RollBack.Tests
         }
 
         /// <summary>
-        /// The whole conversation from the client's side, once it has quit.
+        /// The whole conversation from the client's side, once it has quit; the windows go on
+        /// working meanwhile.
         /// </summary>
         public string received()
         {
-            Assert.True(m_received.Wait(10000), "no mail arrived");
+            Ui.pumpUntil(() => m_received.IsCompleted);
             return m_received.Result;
         }
 
