@@ -6,22 +6,8 @@ using Xunit;
 
 namespace RollBack.Tests
 {
-    public class BackupRunTests : IDisposable
+    public class BackupRunTests : FolderTest
     {
-        private readonly TempFolder m_temp = new TempFolder();
-        private readonly RunRecorder m_recorder = new RunRecorder();
-        private readonly string m_dest;
-
-        public BackupRunTests()
-        {
-            m_dest = Path.Combine(m_temp.m_path, "backups");
-        }
-
-        public void Dispose()
-        {
-            m_temp.Dispose();
-        }
-
         [Fact]
         public void Backup_CopiesEnabledItemsUnderTheirFullPaths_AndASecondRunSkipsThem()
         {

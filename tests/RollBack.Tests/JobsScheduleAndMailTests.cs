@@ -7,16 +7,8 @@ using Xunit;
 
 namespace RollBack.Tests
 {
-    public class JobsScheduleAndMailTests : IDisposable
+    public class JobsScheduleAndMailTests : FolderTest
     {
-        private readonly TempFolder m_temp = new TempFolder();
-        private readonly RunRecorder m_recorder = new RunRecorder();
-
-        public void Dispose()
-        {
-            m_temp.Dispose();
-        }
-
         [Fact]
         public void SavedJobs_LoadBack_DroppingDeletedJobsAndReportingDuplicateNames()
         {
@@ -51,7 +43,7 @@ namespace RollBack.Tests
         public void Scheduler_StartsAJobThatIsDueAndSavesPeriodically()
         {
             string source = m_temp.file("data/a.txt", "a");
-            BackupJob job = Jobs.create(Path.Combine(m_temp.m_path, "backups"), "Nightly", source);
+            BackupJob job = Jobs.create(m_dest, "Nightly", source);
             job.m_JobSchedule.m_Enabled = true;
             job.m_JobSchedule.m_WhatTimeOfDay = DateTime.Now.Hour;
             BackupRestoreRunner runner = new BackupRestoreRunner(m_recorder.handler);
@@ -70,8 +62,6 @@ namespace RollBack.Tests
         [Fact]
         public void EmailTable_KeepsNoPlainPasswordAndLoadsItBack()
         {
-            EmailTables.useFolder(m_temp.m_path);
-            EmailAndSmtpTable.save(new EmailAndSmtpTable());
             EmailAndSmtpTable table = new EmailAndSmtpTable();
             table.addEmailEntry(new EmailEntry("me@example.org", "s3cret password", "127.0.0.1:2525"));
             EmailAndSmtpTable.save(table);
@@ -89,7 +79,6 @@ namespace RollBack.Tests
         public void SendEmail_DeliversTheMessageThroughTheAccountsServer()
         {
             SmtpListener listener = new SmtpListener();
-            EmailTables.useFolder(m_temp.m_path);
             EmailTables.saveAccount("me@example.org", "pw", listener.m_port);
 
             EmailAndSmtpTable.SendEmail("Backup Job 'Docs' Finished", "<b>All done</b>", " for job 'Docs'", "me@example.org");

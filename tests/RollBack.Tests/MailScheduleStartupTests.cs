@@ -10,22 +10,8 @@ using Xunit;
 
 namespace RollBack.Tests
 {
-    public class MailScheduleStartupTests : IDisposable
+    public class MailScheduleStartupTests : FolderTest
     {
-        private readonly TempFolder m_temp = new TempFolder();
-        private readonly string m_dest;
-
-        public MailScheduleStartupTests()
-        {
-            m_dest = Path.Combine(m_temp.m_path, "backups");
-            EmailTables.useFolder(m_temp.m_path);
-        }
-
-        public void Dispose()
-        {
-            m_temp.Dispose();
-        }
-
         [Fact]
         public void Preferences_OkSavesTheMailPage_CancelSavesNothing()
         {

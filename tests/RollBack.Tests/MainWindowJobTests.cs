@@ -15,22 +15,8 @@ namespace RollBack.Tests
     /// <summary>
     /// The jobs as the main window shows and changes them.
     /// </summary>
-    public class MainWindowJobTests : IDisposable
+    public class MainWindowJobTests : FolderTest
     {
-        private readonly TempFolder m_temp = new TempFolder();
-        private readonly string m_dest;
-
-        public MainWindowJobTests()
-        {
-            m_dest = Path.Combine(m_temp.m_path, "backups");
-            EmailTables.useFolder(m_temp.m_path);
-        }
-
-        public void Dispose()
-        {
-            m_temp.Dispose();
-        }
-
         [Fact]
         public void MainPanel_OnAProfileOfTwoJobs_ShowsTheirTwoJobTabs()
         {

@@ -13,22 +13,8 @@ namespace RollBack.Tests
     /// <summary>
     /// Runs started from a job tab, as the main window shows them.
     /// </summary>
-    public class MainWindowRunTests : IDisposable
+    public class MainWindowRunTests : FolderTest
     {
-        private readonly TempFolder m_temp = new TempFolder();
-        private readonly string m_dest;
-
-        public MainWindowRunTests()
-        {
-            m_dest = Path.Combine(m_temp.m_path, "backups");
-            EmailTables.useFolder(m_temp.m_path);
-        }
-
-        public void Dispose()
-        {
-            m_temp.Dispose();
-        }
-
         private BackupJob jobOfFiles(string name, int files)
         {
             for (int i = 0; i < files; i++)

@@ -38,6 +38,27 @@ namespace RollBack.Tests
     }
 
     /// <summary>
+    /// A test with a folder of its own, a backup destination in it, and the e-mail tables too.
+    /// </summary>
+    public abstract class FolderTest : IDisposable
+    {
+        protected readonly TempFolder m_temp = new TempFolder();
+        protected readonly RunRecorder m_recorder = new RunRecorder();
+        protected readonly string m_dest;
+
+        protected FolderTest()
+        {
+            m_dest = Path.Combine(m_temp.m_path, "backups");
+            EmailTables.useFolder(m_temp.m_path);
+        }
+
+        public void Dispose()
+        {
+            m_temp.Dispose();
+        }
+    }
+
+    /// <summary>
     /// Records each notification of a run as the update handler sees it.
     /// </summary>
     public class RunRecorder

@@ -79,19 +79,11 @@ namespace RollBack.src.ui
             addRow("", m_overwriteNewerCheck, "Overwrite newer files in the backup");
             addRow("", m_synchronizeCheck, "Synchronize: remove backed-up files whose source is gone");
 
-            Button okButton = new Button();
-            okButton.Text = "OK";
+            Button okButton = AppUI.createDialogButton("OK", DialogResult.None);
             okButton.Click += new EventHandler(okButtonClick);
-            Button cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.DialogResult = DialogResult.Cancel;
-            FlowLayoutPanel buttons = new FlowLayoutPanel();
-            buttons.Dock = DockStyle.Bottom;
-            buttons.AutoSize = true;
-            buttons.FlowDirection = FlowDirection.RightToLeft;
-            buttons.Controls.AddRange(new Control[] { cancelButton, okButton });
+            Button cancelButton = AppUI.createDialogButton("Cancel", DialogResult.Cancel);
             Controls.Add(m_layout);
-            Controls.Add(buttons);
+            Controls.Add(AppUI.createButtonBar(FlowDirection.RightToLeft, cancelButton, okButton));
             AcceptButton = okButton;
             CancelButton = cancelButton;
         }

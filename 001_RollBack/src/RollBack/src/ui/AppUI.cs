@@ -86,6 +86,30 @@ namespace RollBack.src.ui
             return Path.Combine(getAppDataPath(), "BackupJobs.xml");
         }
 
+        /// <summary>
+        /// A button that closes its dialog with result.
+        /// </summary>
+        public static Button createDialogButton(string text, DialogResult result)
+        {
+            Button button = new Button();
+            button.Text = text;
+            button.DialogResult = result;
+            return button;
+        }
+
+        /// <summary>
+        /// The row of buttons along a dialog's bottom edge.
+        /// </summary>
+        public static FlowLayoutPanel createButtonBar(FlowDirection direction, params Control[] controls)
+        {
+            FlowLayoutPanel bar = new FlowLayoutPanel();
+            bar.Dock = DockStyle.Bottom;
+            bar.AutoSize = true;
+            bar.FlowDirection = direction;
+            bar.Controls.AddRange(controls);
+            return bar;
+        }
+
         public static void showStatusMessage(string s)
         {
             if (m_MainApp != null)

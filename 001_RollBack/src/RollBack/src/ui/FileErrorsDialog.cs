@@ -21,18 +21,9 @@ namespace RollBack.src.ui
             m_errorText.Dock = DockStyle.Fill;
             m_showNoMoreErrors.Text = "Show no more errors for this run";
             m_showNoMoreErrors.AutoSize = true;
-            Button continueButton = new Button();
-            continueButton.Text = "Continue";
-            continueButton.DialogResult = DialogResult.Ignore;
-            Button abortButton = new Button();
-            abortButton.Text = "Abort";
-            abortButton.DialogResult = DialogResult.Abort;
-            FlowLayoutPanel buttons = new FlowLayoutPanel();
-            buttons.Dock = DockStyle.Bottom;
-            buttons.AutoSize = true;
-            buttons.Controls.AddRange(new Control[] { continueButton, abortButton, m_showNoMoreErrors });
+            Button continueButton = AppUI.createDialogButton("Continue", DialogResult.Ignore);
             Controls.Add(m_errorText);
-            Controls.Add(buttons);
+            Controls.Add(AppUI.createButtonBar(FlowDirection.LeftToRight, continueButton, AppUI.createDialogButton("Abort", DialogResult.Abort), m_showNoMoreErrors));
             AcceptButton = continueButton;
         }
 

@@ -20,9 +20,7 @@ namespace RollBack.src.ui
             m_statusText.Multiline = true;
             m_statusText.ReadOnly = true;
             m_statusText.Dock = DockStyle.Fill;
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.DialogResult = DialogResult.OK;
+            Button okButton = AppUI.createDialogButton("OK", DialogResult.OK);
             okButton.Dock = DockStyle.Bottom;
             Controls.Add(m_statusText);
             Controls.Add(okButton);

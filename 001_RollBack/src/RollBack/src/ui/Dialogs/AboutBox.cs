@@ -17,9 +17,7 @@ namespace RollBackLib.src.ui.Dialogs
             about.Dock = DockStyle.Fill;
             about.TextAlign = ContentAlignment.MiddleCenter;
             about.Text = "Rollback\r\nBackup and restore of your files\r\n\r\nVersion " + AppUI.AssemblyVersion + "\r\nBuild " + SVNVersionInfo.Revision;
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.DialogResult = DialogResult.OK;
+            Button okButton = AppUI.createDialogButton("OK", DialogResult.OK);
             okButton.Dock = DockStyle.Bottom;
             Controls.Add(about);
             Controls.Add(okButton);

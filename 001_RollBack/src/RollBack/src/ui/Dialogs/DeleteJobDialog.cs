@@ -19,18 +19,10 @@ namespace RollBack.src.ui.Dialogs
             m_message.Dock = DockStyle.Fill;
             m_deleteBackedUpDataCheckbox.Text = "Also delete the backed-up data";
             m_deleteBackedUpDataCheckbox.AutoSize = true;
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.DialogResult = DialogResult.OK;
-            Button cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.DialogResult = DialogResult.Cancel;
-            FlowLayoutPanel buttons = new FlowLayoutPanel();
-            buttons.Dock = DockStyle.Bottom;
-            buttons.AutoSize = true;
-            buttons.Controls.AddRange(new Control[] { okButton, cancelButton, m_deleteBackedUpDataCheckbox });
+            Button okButton = AppUI.createDialogButton("OK", DialogResult.OK);
+            Button cancelButton = AppUI.createDialogButton("Cancel", DialogResult.Cancel);
             Controls.Add(m_message);
-            Controls.Add(buttons);
+            Controls.Add(AppUI.createButtonBar(FlowDirection.LeftToRight, okButton, cancelButton, m_deleteBackedUpDataCheckbox));
             AcceptButton = okButton;
             CancelButton = cancelButton;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using RollBack.src.ui;
 
 namespace RollBackUI.src.ui.Dialogs.Preferences
 {
@@ -21,20 +22,11 @@ namespace RollBackUI.src.ui.Dialogs.Preferences
             m_pageList.Width = 120;
             m_pageList.SelectedIndexChanged += new EventHandler(pageListSelectedIndexChanged);
             m_pagePanel.Dock = DockStyle.Fill;
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.DialogResult = DialogResult.OK;
-            Button cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.DialogResult = DialogResult.Cancel;
-            FlowLayoutPanel buttons = new FlowLayoutPanel();
-            buttons.Dock = DockStyle.Bottom;
-            buttons.AutoSize = true;
-            buttons.FlowDirection = FlowDirection.RightToLeft;
-            buttons.Controls.AddRange(new Control[] { cancelButton, okButton });
+            Button okButton = AppUI.createDialogButton("OK", DialogResult.OK);
+            Button cancelButton = AppUI.createDialogButton("Cancel", DialogResult.Cancel);
             Controls.Add(m_pagePanel);
             Controls.Add(m_pageList);
-            Controls.Add(buttons);
+            Controls.Add(AppUI.createButtonBar(FlowDirection.RightToLeft, cancelButton, okButton));
             AcceptButton = okButton;
             CancelButton = cancelButton;
         }
