@@ -869,6 +869,12 @@ namespace RollBack
 
             Process process = new Process();
             process.StartInfo.FileName = settingsFile;
+            // Mono runs a document like a program, so there the desktop's opener gets it.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                process.StartInfo.FileName = "xdg-open";
+                process.StartInfo.Arguments = "\"" + settingsFile + "\"";
+            }
 
             process.Start();
         }
