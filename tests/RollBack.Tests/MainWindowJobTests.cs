@@ -163,14 +163,19 @@ namespace RollBack.Tests
         public void SavedJobs_AreBackAfterARestart_WithTheirItemsRestoreListsAndSettings()
         {
             string profile = MainPanel.saveProfile(Jobs.create(m_dest, "Docs"));
-            using (MainPanel main = new MainPanel(profile))
+            using (BackupAppForm form = new BackupAppForm())
             {
-                BackupJobTab tab = main.select("Docs");
+                form.Show();
+                ExplorerAndBackupJobs panel = Ui.get<ExplorerAndBackupJobs>(form, "m_driveAndBackupsetPanel");
+                TabControl.TabPageCollection tabs = panel.m_backupSetComposite.m_backupSetTabs.TabPages;
+                Ui.pumpUntil(() => tabs.Count == 1);
+                BackupJobTab tab = (BackupJobTab)tabs[0];
                 drop(tab, "/home/u/a");
                 tab.m_FileList.switchToRestoreList();
                 drop(tab, m_dest + "\\Docs\\home\\u\\a");
                 tab.getBackupJob().m_JobSchedule.m_Enabled = true;
-                main.composite.updateAndSaveAllBackupJobs();
+                Ui.get<ToolStripMenuItem>(form, "saveToolStripMenuItem").PerformClick();
+                panel.shutdownThreads();
             }
 
             using (MainPanel main = new MainPanel(profile))
