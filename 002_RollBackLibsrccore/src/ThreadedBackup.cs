@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -420,7 +421,7 @@ namespace RollBackLib.src.core
 		/// <summary>
 		/// An empty include list takes every name; an exclude match leaves the name out.
 		/// </summary>
-		private static bool isIncluded(string name, System.Collections.Generic.List<Regex> include, System.Collections.Generic.List<Regex> exclude)
+		private static bool isIncluded(string name, List<Regex> include, List<Regex> exclude)
 		{
 			bool included = include.Count == 0 || include.Exists(r => r.IsMatch(name));
 			return included && !exclude.Exists(r => r.IsMatch(name));
