@@ -490,9 +490,12 @@ namespace RollBack
             helpToolStripButton,
             toolStripSeparator3,
             m_clearMessagesToolbarButton});
-            m_mainToolStrip.Location = new Point(3, 23);
+            // The first row of the panel, now that the menu docks on the form. Wide enough for
+            // Mono's grip and padding too: Mono moves items that don't fit in the first layout to
+            // the overflow for good, where they can't be clicked.
+            m_mainToolStrip.Location = new Point(3, 0);
             m_mainToolStrip.Name = "m_mainToolStrip";
-            m_mainToolStrip.Size = new Size(246, 25);
+            m_mainToolStrip.Size = new Size(260, 25);
             m_mainToolStrip.TabIndex = 5;
             m_mainToolStrip.Text = "Main toolbar";
             // 
