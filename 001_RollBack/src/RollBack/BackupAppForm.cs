@@ -851,6 +851,11 @@ namespace RollBack
             Application.Exit();
         }
 
+        internal string getCurrentBackupProfile()
+        {
+            return m_driveAndBackupsetPanel.getCurrentBackupProfile();
+        }
+
         internal string getStatusMessage()
         {
             return m_toolStripStatusLabel.Text;

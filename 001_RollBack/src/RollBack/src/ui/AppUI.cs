@@ -79,11 +79,12 @@ namespace RollBack.src.ui
         }
 
         /// <summary>
-        /// The default job profile.
+        /// The job profile that is loaded, or the default one before any is.
         /// </summary>
         public static string getSettingsFile()
         {
-            return Path.Combine(getAppDataPath(), "BackupJobs.xml");
+            string profile = (m_MainApp != null) ? m_MainApp.getCurrentBackupProfile() : null;
+            return profile ?? Path.Combine(getAppDataPath(), "BackupJobs.xml");
         }
 
         /// <summary>
