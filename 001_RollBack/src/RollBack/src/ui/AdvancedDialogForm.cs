@@ -179,16 +179,11 @@ namespace RollBack.src.ui
         }
 
         /// <summary>
-        /// An empty name is refused and the dialog stays; otherwise the job is written, since a
-        /// new job's caller does not call updateJob.
+        /// The job is written here, since a new job's caller does not call updateJob; the job
+        /// manager refuses an empty name.
         /// </summary>
         private void okButtonClick(object sender, EventArgs e)
         {
-            if (m_nameText.Text.Trim().Length == 0)
-            {
-                AppUI.ShowErrorMessage("Enter a name for the backup job.");
-                return;
-            }
             updateJob();
             DialogResult = DialogResult.OK;
         }
