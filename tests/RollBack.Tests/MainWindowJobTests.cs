@@ -33,16 +33,17 @@ namespace RollBack.Tests
         {
             using (MainPanel main = new MainPanel(MainPanel.saveProfile(Jobs.create(m_dest, "Music"))))
             {
-                Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> steps = Ui.answer(
-                    Ui.on<AdvancedDialogForm>(f => Ui.call(f, "okButtonClick", null, EventArgs.Empty)),
-                    Ui.onMessage(DialogResult.OK),
-                    Ui.on<AdvancedDialogForm>(f => { Ui.get<TextBox>(f, "m_nameText").Text = "Photos"; Ui.call(f, "okButtonClick", null, EventArgs.Empty); }));
-                main.m_panel.createNewBackupJob();
-                Assert.Empty(steps);
+                foreach (string name in new[] { "", "music" })
+                {
+                    Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> refused = Ui.answer(
+                        Ui.on<AdvancedDialogForm>(f => { Ui.get<TextBox>(f, "m_nameText").Text = name; Ui.call(f, "okButtonClick", null, EventArgs.Empty); }),
+                        Ui.onMessage(DialogResult.OK));
+                    main.m_panel.createNewBackupJob();
+                    Assert.Empty(refused);
+                }
 
-                steps = Ui.answer(
-                    Ui.on<AdvancedDialogForm>(f => { Ui.get<TextBox>(f, "m_nameText").Text = "music"; Ui.call(f, "okButtonClick", null, EventArgs.Empty); }),
-                    Ui.onMessage(DialogResult.OK));
+                Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> steps = Ui.answer(
+                    Ui.on<AdvancedDialogForm>(f => { Ui.get<TextBox>(f, "m_nameText").Text = "Photos"; Ui.call(f, "okButtonClick", null, EventArgs.Empty); }));
                 main.m_panel.createNewBackupJob();
                 Assert.Empty(steps);
 
@@ -205,6 +206,49 @@ namespace RollBack.Tests
 
             Assert.Equal("/home/u/other", Assert.Single(BackupJob.LoadBackupSets(other)).m_BackupPathList[0].m_path);
             Assert.Equal(2, BackupJob.LoadBackupSets(profile).Count);
+        }
+
+        [Fact]
+        public void SettingsFile_AfterAnotherProfileIsLoaded_IsThatProfile()
+        {
+            string other = Path.Combine(m_temp.m_path, "other.xml");
+            XMLUtils.SaveObjectToXML(other, new List<BackupJob> { Jobs.create(m_dest, "Other") });
+            using (BackupAppForm form = new BackupAppForm())
+            {
+                AppUI.m_MainApp = form;
+                try
+                {
+                    form.Show();
+                    Ui.pumpUntil(() => form.getCurrentBackupProfile() != null);
+                    Ui.call(form, "loadProjectFile", other);
+
+                    Assert.Equal(other, AppUI.getSettingsFile());
+                    Assert.Equal(other, Ui.get<ToolStripMenuItem>(form, "openCurrentXMLConfigurationFileToolStripMenuItem").ToolTipText);
+                }
+                finally
+                {
+                    AppUI.m_MainApp = null;
+                    Ui.get<ExplorerAndBackupJobs>(form, "m_driveAndBackupsetPanel").shutdownThreads();
+                }
+            }
+        }
+
+        [Fact]
+        public void Toolbar_OnceShown_HasDeleteJobAndClearMessagesOnTheStrip()
+        {
+            using (BackupAppForm form = new BackupAppForm())
+            {
+                form.Show();
+                Application.DoEvents();
+                ToolStrip strip = Ui.get<ToolStrip>(form, "m_mainToolStrip");
+                Func<string, System.Drawing.Rectangle> bounds = name => Ui.get<ToolStripItem>(form, name).Bounds;
+
+                Assert.True(strip.Parent.ClientRectangle.Contains(strip.Bounds), strip.Bounds.ToString());
+
+                Assert.InRange(bounds("cutToolStripButton").X, bounds("toolStripSeparator").Right, bounds("toolStripSeparator2").X);
+                Assert.InRange(bounds("m_clearMessagesToolbarButton").X, bounds("toolStripSeparator3").Right, strip.Width);
+                Ui.get<ExplorerAndBackupJobs>(form, "m_driveAndBackupsetPanel").shutdownThreads();
+            }
         }
 
         [Fact]
