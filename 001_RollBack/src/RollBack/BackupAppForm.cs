@@ -205,6 +205,11 @@ namespace RollBack
                     {
                         log.Warn("Could not save application configuration",ex);
                     }
+
+                    // Mono's form Dispose leaves a shown tray icon to NotifyIcon's finalizer, which
+                    // runs after the X11 driver is closed and hangs or crashes the exit; hidden here,
+                    // the icon is taken down on the UI thread.
+                    m_systemTrayNotifyIcon.Visible = false;
                 }
                 else
                 {
