@@ -71,7 +71,8 @@ namespace RollBackLib.src.core {
                 m_forceThredShutdown = false;
             }
             catch (System.Exception ex) {
-                binfo.m_Job.registerRunStop();
+                // Not running any more, and the FAILED result from registerRunStart is kept.
+                binfo.m_Job.resetJobSettings();
                 binfo.m_LastException = ex;
                 binfo.m_Statistics.m_operationMsg = "Error preparing " + "<" + binfo.m_Job.m_Id.m_Name + "> for " + binfo.m_Statistics.m_BackupType + " operation";
                 throw;
@@ -155,14 +156,14 @@ namespace RollBackLib.src.core {
             }
 
             FileInfo destInfo = new FileInfo(destDir);
-            String destPathName = destInfo.ToString();
+            String destPathName = destInfo.FullName + Path.DirectorySeparatorChar;
             foreach (BackupItem sourceItem in sourceList) {
                 String sourcePathName = sourceItem.m_path;
                 FileInfo sourceInfo = new FileInfo(sourcePathName);
-                String sourceFileName = sourceInfo.FullName;
-                // Rejects a source that is a prefix of the destination path, for example source
-                // C:\Data with destination C:\Data\Backup; plain prefix matching also rejects
-                // C:\Data2.
+                String sourceFileName = sourceInfo.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                // Both paths end in a separator, so a source is rejected only when it is the
+                // destination or a folder above it: source C:\Data rejects destination
+                // C:\Data\Backup but not C:\Data2.
                 if ( destPathName.StartsWith(sourceFileName, StringComparison.OrdinalIgnoreCase) ) {
                     throw new BackupException("Destination directory <" + destInfo.FullName + "> cannot be part of backup file list ");
                 }

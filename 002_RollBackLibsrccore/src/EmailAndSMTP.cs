@@ -39,16 +39,20 @@ namespace RollBackLib.src.core {
             lock (typeof(EmailAndSmtpTable)) {
                 if (m_EmailTableFile != null && m_SmtpTableFile != null) {
                     // Passwords are encrypted in place only for serialization and restored right
-                    // after, so the in-memory entries keep plain text.
+                    // after, even when writing fails, so the in-memory entries keep plain text.
                     Crypto crypto = new Crypto(password);
                     foreach (EmailEntry emailEntry in o.m_emailTable.m_EmailList) {
                         String encrypted = crypto.Encrypt(emailEntry.m_Password);
                         emailEntry.setEncryptedPassword(encrypted);
                     }
-                    XMLUtils.SaveObjectToXML(m_EmailTableFile , o.m_emailTable);
-                    XMLUtils.SaveObjectToXML(m_SmtpTableFile , o.m_smtpTable);
-                    foreach (EmailEntry emailEntry in o.m_emailTable.m_EmailList) {
-                        emailEntry.restoreUnEncryptedPassword();
+                    try {
+                        XMLUtils.SaveObjectToXML(m_EmailTableFile , o.m_emailTable);
+                        XMLUtils.SaveObjectToXML(m_SmtpTableFile , o.m_smtpTable);
+                    }
+                    finally {
+                        foreach (EmailEntry emailEntry in o.m_emailTable.m_EmailList) {
+                            emailEntry.restoreUnEncryptedPassword();
+                        }
                     }
                     
                 }
@@ -67,9 +71,13 @@ namespace RollBackLib.src.core {
                         String encrypted = crypto.Encrypt(emailEntry.m_Password);
                         emailEntry.setEncryptedPassword(encrypted);
                     }
-                    XMLUtils.SaveObjectToXML(m_EmailTableFile, emailTable);
-                    foreach (EmailEntry emailEntry in emailTable.m_EmailList) {
-                        emailEntry.restoreUnEncryptedPassword();
+                    try {
+                        XMLUtils.SaveObjectToXML(m_EmailTableFile, emailTable);
+                    }
+                    finally {
+                        foreach (EmailEntry emailEntry in emailTable.m_EmailList) {
+                            emailEntry.restoreUnEncryptedPassword();
+                        }
                     }
 
                 }

@@ -98,8 +98,8 @@ namespace RollBackLib.src.core
 		}
 
 		/// <summary>
-		/// Returns true when a run is due, compared against the last run time; only the current
-		/// local hour, weekday or date is checked, not how long ago lastRun was.
+		/// Returns true when a run is due: the local hour, weekday or date has come, and lastRun
+		/// is from before this day's, week's or month's turn.
 		/// </summary>
 		public bool timeToSchedule (DateTime lastRun)
 		{
@@ -121,17 +121,20 @@ namespace RollBackLib.src.core
 				}
 				break;
 			case 1: // every day of week
-				// Compares day of month, not date, so a lastRun later in the month than today
-				// blocks a run.
-				if ((int)now.DayOfWeek >= m_WhatDayOfWeek && now.Day>lastRun.Day) {
+				// Due on the chosen weekday, or a later day of the same week if that one was
+				// missed, until a run on or after this week's chosen day.
+				if ((int)now.DayOfWeek >= m_WhatDayOfWeek && lastRun < now.Date.AddDays(m_WhatDayOfWeek - (int)now.DayOfWeek)) {
 					scheduled = true;
 				}
 				break;
 			case 2: // monthly
 				int daysInCurrentMonth = System.DateTime.DaysInMonth(now.Year, now.Month);
-				if (now.Day>lastRun.Day) {
-					// A date at or past the month's length runs on any later day; e.g. date 31 in
-					// a 30-day month qualifies.
+				// The first day of this month that the date test below accepts; a run on or after
+				// it is this month's run.
+				int firstDueDay = (m_WhatDate >= daysInCurrentMonth) ? 1 : Math.Max(1, m_WhatDate);
+				if (lastRun < now.Date.AddDays(firstDueDay - now.Day)) {
+					// A date at or past the month's length qualifies on any day of that month; e.g.
+					// date 31 in a 30-day month does.
 					if (m_WhatDate >= daysInCurrentMonth || now.Day >= m_WhatDate) {
 						scheduled = true;
 					}

@@ -77,6 +77,20 @@ namespace RollBack.Tests
             Assert.Contains("Folder Exclude", e.Message);
             Assert.Equal(0, m_recorder.count(CurrentOperation.BackupFinished));
             Assert.False(job.isRunning());
+            Assert.Equal(BackupInfo.LastRunResult.FAILED, job.m_lastRunSuccess);
+        }
+
+        [Fact]
+        public void Backup_IntoASourceFolder_IsRefused_ButIntoOneBesideItWithALongerName_Runs()
+        {
+            string data = Path.GetDirectoryName(m_temp.file("data/a.txt", "a"));
+            BackupJob inside = Jobs.create(data, "Inside", data);
+            Assert.Throws<BackupException>(() => Jobs.run(inside, BackupInfo.BackupType.BACKUP, m_recorder));
+
+            BackupJob beside = Jobs.create(data + "2", "Beside", data);
+            Jobs.run(beside, BackupInfo.BackupType.BACKUP, m_recorder);
+
+            Assert.True(File.Exists(Jobs.backedUp(beside, Path.Combine(data, "a.txt"))));
         }
 
         [Fact]

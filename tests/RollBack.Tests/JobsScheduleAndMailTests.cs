@@ -60,6 +60,26 @@ namespace RollBack.Tests
         }
 
         [Fact]
+        public void WeeklyAndMonthlySchedules_AreDueOncePerTurn()
+        {
+            DateTime now = DateTime.Now;
+            JobSchedule weekly = new JobSchedule();
+            weekly.m_HowOften = 1;
+            weekly.m_WhatDayOfWeek = (int)now.DayOfWeek;
+            Assert.True(weekly.timeToSchedule(now.AddDays(-7)));
+            Assert.False(weekly.timeToSchedule(now.Date));
+            // Run on yesterday's weekday, yesterday: nothing more is due this week.
+            weekly.m_WhatDayOfWeek = (int)now.AddDays(-1).DayOfWeek;
+            Assert.False(weekly.timeToSchedule(now.AddDays(-1)));
+
+            JobSchedule monthly = new JobSchedule();
+            monthly.m_HowOften = 2;
+            monthly.m_WhatDate = 0;
+            Assert.True(monthly.timeToSchedule(now.AddMonths(-1)));
+            Assert.False(monthly.timeToSchedule(now.Date.AddDays(1 - now.Day)));
+        }
+
+        [Fact]
         public void EmailTable_KeepsNoPlainPasswordAndLoadsItBack()
         {
             EmailAndSmtpTable table = new EmailAndSmtpTable();
