@@ -91,6 +91,29 @@ namespace RollBack.Tests
         }
 
         [Fact]
+        public void ClosingTheWindow_HidesItToTheTray_ButWindowsShuttingDownSavesTheJobsAndCloses()
+        {
+            string profile = MainPanel.saveProfile(Jobs.create(m_dest, "Docs"));
+            using (BackupAppForm form = new BackupAppForm())
+            {
+                form.Show();
+                TabControl tabs = Ui.get<ExplorerAndBackupJobs>(form, "m_driveAndBackupsetPanel").m_backupSetComposite.m_backupSetTabs;
+                Ui.pumpUntil(() => tabs.TabCount == 1);
+                File.Delete(profile);
+
+                FormClosingEventArgs byUser = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                Ui.call(form, "OnFormClosing", byUser);
+                Assert.True(byUser.Cancel);
+                Assert.False(form.Visible);
+
+                FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                Ui.call(form, "OnFormClosing", shutdown);
+                Assert.False(shutdown.Cancel);
+                Assert.Equal("Docs", Assert.Single(BackupJob.LoadBackupSets(profile)).m_Id.m_Name);
+            }
+        }
+
+        [Fact]
         public void StartWithWindows_WritesTheStartupShortcut_AndRemovesIt()
         {
             string shortcut = Environment.GetFolderPath(Environment.SpecialFolder.Startup) + @"\Run Rollback.lnk";

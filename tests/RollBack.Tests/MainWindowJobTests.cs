@@ -102,8 +102,12 @@ namespace RollBack.Tests
         /// </summary>
         private static void drop(BackupJobTab tab, params string[] paths)
         {
-            DataObject data = new DataObject(DataFormats.Text, "1, " + string.Join(", ", paths));
-            Ui.call(tab.m_FileList.m_fileListView, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+            Ui.call(tab.m_FileList.m_fileListView, "OnDragDrop", dragOf("1|" + string.Join("|", paths)));
+        }
+
+        private static DragEventArgs dragOf(string text)
+        {
+            return new DragEventArgs(new DataObject(DataFormats.Text, text), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
         }
 
         [Fact]
@@ -114,9 +118,12 @@ namespace RollBack.Tests
                 BackupJobTab tab = main.select("Docs");
                 ListView list = tab.m_FileList.m_fileListView;
 
-                drop(tab, "/home/u/a", "/home/u/b", "/home/u/c");
+                DragEventArgs plainText = dragOf("a note, from another program");
+                Ui.call(list, "OnDragEnter", plainText);
+                Assert.Equal(DragDropEffects.None, plainText.Effect);
+                drop(tab, "/home/u/a", "/home/u/b, c", "/home/u/c");
 
-                Assert.Equal(new[] { "/home/u/a", "/home/u/b", "/home/u/c" }, tab.getBackupJob().m_BackupPathList.Select(i => i.m_path));
+                Assert.Equal(new[] { "/home/u/a", "/home/u/b, c", "/home/u/c" }, tab.getBackupJob().m_BackupPathList.Select(i => i.m_path));
                 Assert.All(list.Items.Cast<ListViewItem>(), i => Assert.True(i.Checked));
                 list.Items[1].Selected = true;
                 tab.disableItem(null, EventArgs.Empty);
@@ -148,6 +155,12 @@ namespace RollBack.Tests
                 Explorer2PaneView restoreView = Ui.get<Explorer2PaneView>(main.m_panel, "m_restoreViewPanel");
                 TreeNode root = restoreView.m_leftPanel.getCDriveNode("Docs");
                 Assert.Equal("home", root.Nodes[0].Text);
+                // Two folders one after the other: the list holds only the second's items.
+                for (TreeNode folder = root.Nodes[0]; folder.Text != "docs"; folder = folder.Nodes[0])
+                {
+                    Ui.call(restoreView, "treeNodeClickEventHandler", null, new TreeNodeMouseClickEventArgs(folder, MouseButtons.Left, 1, 0, 0));
+                }
+                Assert.Equal(new[] { "docs" }, restoreView.m_rightPanel.m_backupList.Select(i => i.Text));
 
                 drop(tab, restoreView.m_rightPanel.m_explorerViewData.m_rightData.getPathOnDisk(restoreView.m_rightPanel.m_explorerViewData) + "home\\u");
                 main.composite.updateAndSaveAllBackupJobs();

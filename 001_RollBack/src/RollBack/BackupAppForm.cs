@@ -110,8 +110,8 @@ namespace RollBack
 
 
         /// <summary>
-        /// Any COM or file error is logged and shown to the user, and the caller still logs the
-        /// shortcut as added.
+        /// Any COM or file error is logged and shown to the user; the caller's menu check then
+        /// follows whether the shortcut file exists.
         /// </summary>
         private void saveExecutablePathAsShortcut(string fileName)
         {
@@ -138,12 +138,13 @@ namespace RollBack
         #region eventhandlers
 
         /// <summary>
-        /// Closing the window only hides it to the tray unless m_exitApplication was set first by
-        /// an exit command; otherwise the close is cancelled and the form stays alive.
+        /// The user closing the window only hides it to the tray unless m_exitApplication was set
+        /// first by an exit command; then the close is cancelled and the form stays alive. Any other
+        /// close, such as Windows shutting down, shuts the application down.
         /// </summary>
         private void BackupAppForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if(!this.m_exitApplication)
+            if(!this.m_exitApplication && e.CloseReason == CloseReason.UserClosing)
             {
                 e.Cancel = true;
                 hideApplication();
@@ -198,7 +199,8 @@ namespace RollBack
                     // earlier exception is caught and only logged and shown.
                     try
                     {
-                        RollbackUI.Default.ApplicationSize = Size;
+                        // A minimized window keeps its own size in RestoreBounds.
+                        RollbackUI.Default.ApplicationSize = (WindowState == FormWindowState.Minimized) ? RestoreBounds.Size : Size;
                         RollbackUI.Default.Save();
                     }
                     catch(Exception ex)
@@ -943,8 +945,8 @@ namespace RollBack
         }
 
         /// <summary>
-        /// The check state is read before it is toggled: checked means a shortcut exists and is
-        /// removed, unchecked means one is created. The toggle happens even when creation failed.
+        /// The check state is read first: checked means a shortcut exists and is removed, unchecked
+        /// means one is created. The check then shows whether the shortcut file exists.
         /// </summary>
         private void startWhenWindowsStartsToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -964,7 +966,7 @@ namespace RollBack
                 log.Info("Adding program <" + fileName + "> to startup.");
             }
 
-            startWhenWindowsStartsToolStripMenuItem.Checked = !startWhenWindowsStartsToolStripMenuItem.Checked;
+            startWhenWindowsStartsToolStripMenuItem.Checked = File.Exists(fileName);
 
         }
 
@@ -1000,6 +1002,7 @@ namespace RollBack
             {
                 EmailAndSmtpTable.save(standardEmailDetail.getEmailAndSmtpData());
             }
+            m_preferencesDialog.Dispose();
         }
     }
 }

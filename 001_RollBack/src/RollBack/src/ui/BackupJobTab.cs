@@ -229,7 +229,7 @@ namespace RollBack.src.ui
             // controls.
             if (m_backupJob != null && m_backupJob != job)
             {
-                throw new BackupException("This tab is already associated with the job <" + job.GetKey() + ">");
+                throw new BackupException("This tab is already associated with the job <" + m_backupJob.GetKey() + ">");
             }
 
             // Transfer data
@@ -398,8 +398,7 @@ namespace RollBack.src.ui
             {
                 log.Warn(status, bInfo.m_LastException);
             }
-            else if (job.m_extraLoggingEnabled ||
-                    currentOperation == CurrentOperation.eOP_DONE ||
+            else if (currentOperation == CurrentOperation.eOP_DONE ||
                     currentOperation == CurrentOperation.eOP_SCANNING ||
                     currentOperation == CurrentOperation.eOP_PAUSING ||
                     currentOperation == CurrentOperation.eOP_TRANSFER_FILES ||
@@ -437,6 +436,10 @@ namespace RollBack.src.ui
                         }
                     }
                 }
+            }
+            else if (job.m_extraLoggingEnabled)
+            {
+                log.Info(status);
             }
             else
             {

@@ -80,6 +80,7 @@ namespace RollBack.src.ui
                     backupInProgress = true; 
                     FillBrush.Color = Color.Green;
                     TextBrush.Color = Color.White;
+                    font.Dispose();
                     font = new Font(e.Font, FontStyle.Bold);
                 }                
             }
@@ -118,6 +119,7 @@ namespace RollBack.src.ui
             font.Dispose();
             FillBrush.Dispose();
             TextBrush.Dispose();
+            strFormat.Dispose();
         }
          
         public void removeBackupJobTab(BackupJobTab tab)
@@ -275,6 +277,7 @@ namespace RollBack.src.ui
                     // The job is changed only on OK. Cancel leaves it as it was.
                     form.updateJob();                    
                 }                                
+                form.Dispose();
             }
         }
 
@@ -477,6 +480,7 @@ namespace RollBack.src.ui
                     log.Warn(msg, e);
                     AppUI.ShowErrorMessage(msg + "\r\n" + e.Message);
                 }
+                form.Dispose();
             }
             catch (BackupException e)
             {

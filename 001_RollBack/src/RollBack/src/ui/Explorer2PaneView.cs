@@ -63,7 +63,7 @@ namespace RollBack.src.ui
         {
             using (new BusyCursor(this))
             {
-                // Emptied first because expandNode appends to the active list.
+                // Emptied first, as expandNode also does before it fills the list again.
                 m_rightPanel.ClearItems();
                 string fullpath = curr.FullPath;
                 // I/O errors are only logged; any other error is also shown to the user.

@@ -429,7 +429,7 @@ namespace RollBack.src.ui
 
         // declare our own variables for dialogs.  this way backup and restore view can have its own settings if required
         FileErrorsDialog m_fileErrorsDialog;
-        bool m_showExceptions;
+        bool m_showExceptions = true;
         private void showFileError(string jobKey, string msg, ref bool show)
         {
             DialogResult rv = m_fileErrorsDialog.showFileError(jobKey, msg, ref show);

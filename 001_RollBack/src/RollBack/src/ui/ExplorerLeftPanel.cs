@@ -169,7 +169,7 @@ namespace RollBack.src.ui
                     {
                         // Disk location of the display root plus the node's path relative to it.
                         string fullpath = m_explorerViewData.m_rightData.getPathOnDisk(m_explorerViewData) + removeRootPath(node.FullPath);
-                        buffer.Append(", " + fullpath);
+                        buffer.Append("|" + fullpath);
 
                         // The source hash goes first so receivers can reject drops back onto this
                         // same tree.
@@ -216,7 +216,7 @@ namespace RollBack.src.ui
         {
             // extract drag data
             string[] data = ParseDragData(e);
-            // Needs the hash plus at least one path. Text with no comma yields a single field and
+            // Needs the hash plus at least one path. Text with no '|' yields a single field and
             // is rejected.
             if (data == null || data.Length <= 1)
             {
@@ -253,15 +253,16 @@ namespace RollBack.src.ui
             }
 
             string dataString = (string)e.Data.GetData(DataFormats.Text);
-            data = dataString.Split(',');
+            data = dataString.Split('|');
             return data;
         }
 
         private bool IsMyListView(String me)
         {
-            // data[0] must be an integer string, as written by the ItemDrag handlers.
-            int hash = int.Parse(me);
-            if (hash == this.m_leftTreeView.GetHashCode())
+            // data[0] is an integer string when written by the ItemDrag handlers. Other text is
+            // refused as a drop back onto its source is.
+            int hash;
+            if (!int.TryParse(me, out hash) || hash == this.m_leftTreeView.GetHashCode())
             {
                 //this is the source, and it is the same instance
                 return true;

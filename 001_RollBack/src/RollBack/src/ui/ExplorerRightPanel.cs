@@ -49,9 +49,9 @@ namespace RollBack.src.ui
             string fullpath;
             foreach (ListViewItem item in items)
             {
-                // Builds "<hash>, <p1>, <p2>". Splitting on ',' gives the hash in field 0 and each
-                // path, with its leading space, in the fields after it.
-                buffer.Append(", ");
+                // Builds "<hash>|<p1>|<p2>". A Windows path may hold a comma but never a '|', so
+                // splitting on '|' gives the hash in field 0 and each whole path after it.
+                buffer.Append("|");
                 // Disk path of the display root, then the folder being shown, then the item name.
                 fullpath = m_explorerViewData.m_rightData.getPathOnDisk(m_explorerViewData) + m_explorerViewData.CurrentPath + @"\" + item.Text;
                 buffer.Append(fullpath);
@@ -124,14 +124,16 @@ namespace RollBack.src.ui
             }
 
             string dataString = (string)e.Data.GetData(DataFormats.Text);
-            data = dataString.Split(',');
+            data = dataString.Split('|');
             return data;
         }
 
         private bool IsMyListView(String me)
         {
-            int hash = int.Parse(me);
-            if (hash == this.m_fileListView.GetHashCode())
+            // Text whose field 0 is no hash comes from no ItemDrag handler, and is refused as a
+            // drop back onto its source is.
+            int hash;
+            if (!int.TryParse(me, out hash) || hash == this.m_fileListView.GetHashCode())
             {
                 //this is the source, and it is the same instance
                 return true;
@@ -234,7 +236,7 @@ namespace RollBack.src.ui
                 {
                     this.SuspendLayout();
                     List<ListViewItem> items = dataRight.expandNode(m_explorerViewData, dir, checkAll);
-                    m_fileListView.Items.Clear();
+                    ClearItems();
                     Add(items);
                     this.ResumeLayout();
                     // Reached only after a successful fill, so a throw from dataRight.expandNode
