@@ -200,20 +200,17 @@ namespace RollBackLib.src.core
 		public bool isBackup()
 		{
 			// Scheduled runs also count as backups. Only BACKUP counts as interactive.
-			bool isBackup = m_Statistics.m_BackupType == BackupType.BACKUP || m_Statistics.m_BackupType == BackupType.SCHEDULED_BACKUP;
-			return isBackup;
+			return m_Statistics.m_BackupType == BackupType.BACKUP || m_Statistics.m_BackupType == BackupType.SCHEDULED_BACKUP;
 		}
 
 		public bool isInteractiveBackup()
 		{
-			bool isInterBackup = m_Statistics.m_BackupType == BackupType.BACKUP;
-			return isInterBackup;
+			return m_Statistics.m_BackupType == BackupType.BACKUP;
 		}
 
 		public bool isDeleteOperation()
 		{
-			bool delOp = m_Statistics.m_BackupType == BackupType.DELETE_BACKUP;
-			return delOp;
+			return m_Statistics.m_BackupType == BackupType.DELETE_BACKUP;
 		}
 
 		/// <summary>
@@ -222,28 +219,27 @@ namespace RollBackLib.src.core
 		/// </summary>
 		public string createJobEndStatus()
 		{
-			BackupInfo backupInfo = this;
-			backupInfo.m_Statistics.m_stopped = DateTime.Now;
-			TimeSpan duration = backupInfo.m_Statistics.m_stopped.Subtract(backupInfo.m_Statistics.m_started);
+			m_Statistics.m_stopped = DateTime.Now;
+			TimeSpan duration = m_Statistics.m_stopped.Subtract(m_Statistics.m_started);
 
 			// Only whole days, hours, minutes and seconds are shown. For example, 90061 seconds
 			// prints as "1 days   1 h: 1 m: 1 s".
 			string time = string.Format("{0} days   {1} h: {2} m: {3} s", duration.Days, duration.Hours, duration.Minutes, duration.Seconds);
-			string title = backupInfo.m_Statistics.m_BackupType + " started: " + backupInfo.m_Statistics.m_started.ToLocalTime().ToString();
+			string title = m_Statistics.m_BackupType + " started: " + m_Statistics.m_started.ToLocalTime().ToString();
 			string stopped = "";
-			if (backupInfo.m_Statistics.m_backupWasStopped)
+			if (m_Statistics.m_backupWasStopped)
 			{
-				stopped = "Aborted: " + backupInfo.m_Statistics.m_stopped.ToLocalTime().ToString();
-				backupInfo.m_Job.registerRunAbort();
+				stopped = "Aborted: " + m_Statistics.m_stopped.ToLocalTime().ToString();
+				m_Job.registerRunAbort();
 			}
 			else
 			{
-				stopped = "Finished: " + backupInfo.m_Statistics.m_stopped.ToLocalTime().ToString();
-				backupInfo.m_Job.registerRunStop();
+				stopped = "Finished: " + m_Statistics.m_stopped.ToLocalTime().ToString();
+				m_Job.registerRunStop();
 			}
 			// The job's result is copied only after registerRunAbort or registerRunStop has run,
 			// so it reflects this run rather than the FAILED value set at start.
-			backupInfo.m_lastRunSuccess = backupInfo.m_Job.m_lastRunSuccess;
+			m_lastRunSuccess = m_Job.m_lastRunSuccess;
 			String summary =
 				title + "   " + stopped + "    \r\n" +
 				"Took=" + time + ", Machine=" + AppUtils.getHostname() + "\r\n"
@@ -257,7 +253,7 @@ namespace RollBackLib.src.core
 			BackupStatistics stats = m_Statistics;
 			string header_background = "LightBlue";
 			// The job name and counts are inserted without HTML encoding.
-			string decode = "<table border=\"1\">" +
+			string html = "<table border=\"1\">" +
 				"<caption>Statistics for Job " + job.m_Id.m_Name + " </caption>" +
 				"<tr>" +
 					"<th bgcolor= " + header_background + ">Type</th>" +
@@ -278,7 +274,7 @@ namespace RollBackLib.src.core
 					"<td>" + stats.m_dirStats.m_deleted + "</td>" +
 				"</tr>" +
 			"</table>";
-			return decode;
+			return html;
 		}
 
 		public String createFileTypesHtmlTable()
@@ -286,7 +282,7 @@ namespace RollBackLib.src.core
 			BackupJob job = m_Job;
 			string header_background = "LightBlue";
 			// The header row has no closing </tr>; each file type then adds its own row.
-			String decode = "<table border=\"1\">" +
+			String html = "<table border=\"1\">" +
 				"<caption>File types for Job " + job.m_Id.m_Name + " </caption>" +
 				"<tr>" +
 					"<th bgcolor= " + header_background + ">Type</th>" +
@@ -298,10 +294,10 @@ namespace RollBackLib.src.core
 				string row = "<tr>" +
 					"<td>" + fileType.m_name + "</td> <td>" + fileType.m_count + "</td> <td> " +
 					AppUtils.toHumanReadableSize(fileType.m_totalSize) + "</td></tr>";
-				decode += row;
+				html += row;
 			}
-			decode += "</table>";
-			return decode;
+			html += "</table>";
+			return html;
 		}
 
 		public string createItemList()

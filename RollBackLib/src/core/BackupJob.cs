@@ -368,8 +368,7 @@ namespace RollBackLib.src.core
 
 		public bool isRunning()
 		{
-			bool isRunning = (m_RunningStatus != BackupInfo.RunStatus.NotRunning);
-			return isRunning;
+			return m_RunningStatus != BackupInfo.RunStatus.NotRunning;
 		}
 
 		internal void registerRunStart()

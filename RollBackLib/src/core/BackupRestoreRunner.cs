@@ -19,7 +19,7 @@ namespace RollBackLib.src.core {
         private AutoResetEvent m_schedulerWaitEvent = new AutoResetEvent(false);
         public volatile bool m_keepRunning = true;
         private Thread m_schedulerThread = null;
-        private bool m_forceThredShutdown = false;
+        private bool m_forceThreadShutdown = false;
         private List<Task> m_tasks = new List<Task>();
         public JobManager m_JobManager { get; set; }
         private BackupInfo.StatusUpdateHandler m_SchedulerThreadUpdateHandler;
@@ -55,9 +55,7 @@ namespace RollBackLib.src.core {
         }
 
         public bool isRunning() {
-            bool running = m_threadedBackup.IsRunning();
-
-            return running;
+            return m_threadedBackup.IsRunning();
         }
 
         /* UI to call this method */
@@ -68,7 +66,7 @@ namespace RollBackLib.src.core {
                 binfo.m_Statistics.m_operationMsg = "Preparing " + "<" + binfo.m_Job.m_Id.m_Name + "> for " + binfo.m_Statistics.m_BackupType + " operation";
                 this.PrepareBackupJob(binfo);
                 startAsync(binfo);
-                m_forceThredShutdown = false;
+                m_forceThreadShutdown = false;
             }
             catch (System.Exception ex) {
                 // Not running any more, and the FAILED result from registerRunStart is kept.
@@ -97,14 +95,14 @@ namespace RollBackLib.src.core {
                     isStopped = m_schedulerThread.Join(50);
                     // Abort happens only on a second call, because the flag is set true at the end
                     // of every call and reset by startBackup.
-                    if (m_forceThredShutdown == true) {
+                    if (m_forceThreadShutdown == true) {
                         m_schedulerThread.Abort();
-                        m_forceThredShutdown = false;
+                        m_forceThreadShutdown = false;
                     }
                 }
             }
             log.Info("Finished waiting for scheduler thread Success=" + isStopped);
-            m_forceThredShutdown = true;
+            m_forceThreadShutdown = true;
             return isStopped;
         }
 
@@ -284,5 +282,5 @@ namespace RollBackLib.src.core {
             }
         }
         public static bool BackupRunning { get { bool running = false; if (m_threadedBackup != null) { running = m_threadedBackup.IsRunning(); } return running; } }
-    } //End BackupRestroreRunner
+    } //End BackupRestoreRunner
 }

@@ -89,8 +89,6 @@ namespace RollBackLib.src.core {
                 m_totalBytesScanned = 0;
                 m_currentSize = 0;
                 m_inProgress = 0;
-                m_inProgress = 0;
-                m_currentSize = 0;
                 m_numErrors = 0;
             }
         }
@@ -121,7 +119,6 @@ namespace RollBackLib.src.core {
             m_dirStats.Reset();
             m_operation = CurrentOperation.Finished;
             m_fileStats.Reset();
-            m_dirStats.Reset();
             m_operationMsg = "";
             m_backupWasStopped = false;
             m_earlyExitNotified = false;

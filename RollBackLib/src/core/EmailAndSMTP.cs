@@ -166,7 +166,6 @@ namespace RollBackLib.src.core {
                 if (e == null) {
                     m_emailTable.m_EmailList.Add(email);
                 }
-                else e = email;
             }
         }
         private SMTPEntry findSMTPData(SMTPEntry smtpData) {
@@ -280,5 +279,5 @@ namespace RollBackLib.src.core {
         }
 
         
-    } //End class EmailTavble 
+    } //End class EmailTable 
 }

@@ -30,7 +30,7 @@ namespace RollBackLib.src.core {
                 }
                 // Only the list is cleared, not m_BackupJobMap, so reloading jobs that are still
                 // map keys may be rejected as already existing.
-                clearPreviouslyLoadedJobTabs();
+                clearPreviouslyLoadedJobs();
                 
                 List<BackupJob> backupJobList = BackupJob.LoadBackupSets(file);
                 foreach (BackupJob job in backupJobList) {
@@ -63,7 +63,7 @@ namespace RollBackLib.src.core {
                 }
             }
         }
-        private void clearPreviouslyLoadedJobTabs() {
+        private void clearPreviouslyLoadedJobs() {
             lock (m_BackupJobList) {
                 log.Debug("Clearing " + m_BackupJobList.Count + " items from job list");
                 m_BackupJobList.Clear();
@@ -81,8 +81,8 @@ namespace RollBackLib.src.core {
                     throw new BackupException("Job name cannot be empty");
                 }
                 foreach (BackupJob existingJob in m_BackupJobList) {
-                    String name1 = existingJob.m_Id.m_Name.ToString();
-                    String name2 = job.m_Id.m_Name.ToString();
+                    String name1 = existingJob.m_Id.m_Name;
+                    String name2 = job.m_Id.m_Name;
                     if (name1.Equals(name2, StringComparison.CurrentCultureIgnoreCase)) {
                         throw new BackupException("Job with name <" + name1 + "> already exists");
                     }

@@ -154,8 +154,6 @@ namespace RollBackLib.src.core
 		public string getScheduleString ()
 		{
 			string sch = "Not Scheduled";
-			int tod=0;
-			Scheduler.toTimeOfDay (m_WhatTimeOfDay, ref tod);
 
 			if (m_Enabled) {
 				switch (m_HowOften) {
