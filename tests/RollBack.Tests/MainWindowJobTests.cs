@@ -258,7 +258,7 @@ namespace RollBack.Tests
 
                 Assert.True(strip.Parent.ClientRectangle.Contains(strip.Bounds), strip.Bounds.ToString());
 
-                Assert.InRange(bounds("cutToolStripButton").X, bounds("toolStripSeparator").Right, bounds("toolStripSeparator2").X);
+                Assert.InRange(bounds("deleteJobToolStripButton").X, bounds("toolStripSeparator").Right, bounds("toolStripSeparator2").X);
                 Assert.InRange(bounds("m_clearMessagesToolbarButton").X, bounds("toolStripSeparator3").Right, strip.Width);
                 Ui.get<ExplorerAndBackupJobs>(form, "m_driveAndBackupsetPanel").shutdownThreads();
             }

@@ -95,9 +95,7 @@ namespace RollBack
 		{
 		    try
 		    {
-                string platform="";
-
-                string version = "Version -  " + AppUI.AssemblyVersion + " Build "+SVNVersionInfo.Revision + platform;
+                string version = "Version -  " + AppUI.AssemblyVersion + " Build "+SVNVersionInfo.Revision;
                 Text = "Rollback - " + version;
 
                 m_driveAndBackupsetPanel.restoreUISettings();
@@ -274,7 +272,7 @@ namespace RollBack
             preferencesToolStripMenuItem = new ToolStripMenuItem();
             toolStripSeparator1 = new ToolStripSeparator();
             exitToolStripMenuItem = new ToolStripMenuItem();
-            toolStripMenuItem1 = new ToolStripMenuItem();
+            settingsToolStripMenuItem = new ToolStripMenuItem();
             startWhenWindowsStartsToolStripMenuItem = new ToolStripMenuItem();
             optionsToolStripMenuItem = new ToolStripMenuItem();
             helpToolStripMenuItem = new ToolStripMenuItem();
@@ -283,7 +281,7 @@ namespace RollBack
             m_trayIconContextMenu = new ContextMenu();
             m_aboutTrayMenuItem = new MenuItem();
             m_hideShowMenuItem = new MenuItem();
-            menuItem1 = new MenuItem();
+            m_traySeparatorMenuItem = new MenuItem();
             m_exitSysTrayMenuItem = new MenuItem();
             m_mainToolStrip = new ToolStrip();
             newToolStripButton = new ToolStripButton();
@@ -293,7 +291,7 @@ namespace RollBack
             saveToolStripButton = new ToolStripButton();
             printToolStripButton = new ToolStripButton();
             toolStripSeparator = new ToolStripSeparator();
-            cutToolStripButton = new ToolStripButton();
+            deleteJobToolStripButton = new ToolStripButton();
             copyToolStripButton = new ToolStripButton();
             pasteToolStripButton = new ToolStripButton();
             toolStripSeparator2 = new ToolStripSeparator();
@@ -335,7 +333,7 @@ namespace RollBack
             m_mainMenuStrip.GripStyle = ToolStripGripStyle.Visible;
             m_mainMenuStrip.Items.AddRange(new ToolStripItem[] {
             fileToolStripMenuItem,
-            toolStripMenuItem1,
+            settingsToolStripMenuItem,
             helpToolStripMenuItem});
             m_mainMenuStrip.LayoutStyle = ToolStripLayoutStyle.Flow;
             m_mainMenuStrip.Location = new Point(0, 0);
@@ -371,7 +369,7 @@ namespace RollBack
             m_openConfigFileMenuItem.Name = "m_openConfigFileMenuItem";
             m_openConfigFileMenuItem.Size = new Size(223, 22);
             m_openConfigFileMenuItem.Text = "Open current Backup profile";
-            m_openConfigFileMenuItem.Click += new EventHandler(toolStripMenuItem1_Click);
+            m_openConfigFileMenuItem.Click += new EventHandler(m_openConfigFileMenuItem_Click);
             // 
             // saveToolStripMenuItem
             // 
@@ -399,14 +397,14 @@ namespace RollBack
             exitToolStripMenuItem.Text = "Exit";
             exitToolStripMenuItem.Click += new EventHandler(exitToolStripMenuItem_Click);
             // 
-            // toolStripMenuItem1
+            // settingsToolStripMenuItem
             // 
-            toolStripMenuItem1.DropDownItems.AddRange(new ToolStripItem[] {
+            settingsToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
             startWhenWindowsStartsToolStripMenuItem,
             optionsToolStripMenuItem});
-            toolStripMenuItem1.Name = "toolStripMenuItem1";
-            toolStripMenuItem1.Size = new Size(61, 19);
-            toolStripMenuItem1.Text = "&Settings";
+            settingsToolStripMenuItem.Name = "settingsToolStripMenuItem";
+            settingsToolStripMenuItem.Size = new Size(61, 19);
+            settingsToolStripMenuItem.Text = "&Settings";
             // 
             // startWhenWindowsStartsToolStripMenuItem
             // 
@@ -448,14 +446,14 @@ namespace RollBack
             m_systemTrayNotifyIcon.Text = "Rollback running";
             m_systemTrayNotifyIcon.Visible = true;
             m_systemTrayNotifyIcon.DoubleClick += new EventHandler(m_systemTrayNotifyIcon_DoubleClick);
-            m_systemTrayNotifyIcon.MouseMove += new MouseEventHandler(notifyIcon1_MouseMove);
+            m_systemTrayNotifyIcon.MouseMove += new MouseEventHandler(m_systemTrayNotifyIcon_MouseMove);
             // 
             // m_trayIconContextMenu
             // 
             m_trayIconContextMenu.MenuItems.AddRange(new MenuItem[] {
             m_aboutTrayMenuItem,
             m_hideShowMenuItem,
-            menuItem1,
+            m_traySeparatorMenuItem,
             m_exitSysTrayMenuItem});
             // 
             // m_aboutTrayMenuItem
@@ -470,10 +468,10 @@ namespace RollBack
             m_hideShowMenuItem.Text = "Minimize to System Tray";
             m_hideShowMenuItem.Click += new EventHandler(m_hideShowMenuItem_Click);
             // 
-            // menuItem1
+            // m_traySeparatorMenuItem
             // 
-            menuItem1.Index = 2;
-            menuItem1.Text = "-";
+            m_traySeparatorMenuItem.Index = 2;
+            m_traySeparatorMenuItem.Text = "-";
             // 
             // m_exitSysTrayMenuItem
             // 
@@ -490,7 +488,7 @@ namespace RollBack
             saveToolStripButton,
             printToolStripButton,
             toolStripSeparator,
-            cutToolStripButton,
+            deleteJobToolStripButton,
             copyToolStripButton,
             pasteToolStripButton,
             toolStripSeparator2,
@@ -567,15 +565,15 @@ namespace RollBack
             toolStripSeparator.Name = "toolStripSeparator";
             toolStripSeparator.Size = new Size(6, 25);
             // 
-            // cutToolStripButton
+            // deleteJobToolStripButton
             // 
-            cutToolStripButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
-            cutToolStripButton.Image = ((Image)(resources.GetObject("cutToolStripButton.Image")));
-            cutToolStripButton.ImageTransparentColor = Color.Magenta;
-            cutToolStripButton.Name = "cutToolStripButton";
-            cutToolStripButton.Size = new Size(23, 22);
-            cutToolStripButton.Text = "&Delete Job";
-            cutToolStripButton.Click += new EventHandler(cutToolStripButton_Click);
+            deleteJobToolStripButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
+            deleteJobToolStripButton.Image = ((Image)(resources.GetObject("deleteJobToolStripButton.Image")));
+            deleteJobToolStripButton.ImageTransparentColor = Color.Magenta;
+            deleteJobToolStripButton.Name = "deleteJobToolStripButton";
+            deleteJobToolStripButton.Size = new Size(23, 22);
+            deleteJobToolStripButton.Text = "&Delete Job";
+            deleteJobToolStripButton.Click += new EventHandler(deleteJobToolStripButton_Click);
             // 
             // copyToolStripButton
             // 
@@ -739,7 +737,7 @@ namespace RollBack
         /// The tray tooltip is rebuilt on each mouse move so it reflects the backup state at that
         /// moment.
         /// </summary>
-        private void notifyIcon1_MouseMove(object sender, MouseEventArgs e)
+        private void m_systemTrayNotifyIcon_MouseMove(object sender, MouseEventArgs e)
         {
             string backupRunning = BackupRestoreRunner.BackupRunning
                                        ? "Backups are currently running"
@@ -780,7 +778,7 @@ namespace RollBack
         private ToolStripButton saveToolStripButton;
         private ToolStripButton printToolStripButton;
         private ToolStripSeparator toolStripSeparator;
-        private ToolStripButton cutToolStripButton;
+        private ToolStripButton deleteJobToolStripButton;
         private ToolStripButton copyToolStripButton;
         private ToolStripButton pasteToolStripButton;
         private ToolStripSeparator toolStripSeparator2;
@@ -791,9 +789,9 @@ namespace RollBack
         private ToolStripSplitButton openToolStripButton;
         private ToolStripMenuItem openBackupJobSetToolStripMenuItem;
         private ToolStripMenuItem openCurrentXMLConfigurationFileToolStripMenuItem;
-        private MenuItem menuItem1;
+        private MenuItem m_traySeparatorMenuItem;
         private MenuItem m_exitSysTrayMenuItem;
-        private ToolStripMenuItem toolStripMenuItem1;
+        private ToolStripMenuItem settingsToolStripMenuItem;
         private ToolStripMenuItem startWhenWindowsStartsToolStripMenuItem;
         private PreferencesDialog m_preferencesDialog;
         private ToolStripMenuItem optionsToolStripMenuItem;
@@ -868,7 +866,7 @@ namespace RollBack
             return m_toolStripStatusLabel.Text;
         }
 
-        private void toolStripMenuItem1_Click(object sender, EventArgs e)
+        private void m_openConfigFileMenuItem_Click(object sender, EventArgs e)
         {
             openSettingsFile();
         }
@@ -909,7 +907,7 @@ namespace RollBack
             m_driveAndBackupsetPanel.m_backupSetComposite.updateAndSaveAllBackupJobs();
         }
 
-        private void cutToolStripButton_Click(object sender, EventArgs e)
+        private void deleteJobToolStripButton_Click(object sender, EventArgs e)
         {
             m_driveAndBackupsetPanel.closeBackupJob();
         }

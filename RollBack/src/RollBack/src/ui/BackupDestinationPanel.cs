@@ -70,7 +70,7 @@ namespace RollBack.src.ui {
             // The delegate is copied so that a setButtonHandlers call between the null check and
             // the call cannot null it.
             EventHandler temp = this.m_startButtonClickHandler;
-            if ((temp != null)) {
+            if (temp != null) {
                 temp(sender, e);
             }
         }
@@ -112,8 +112,8 @@ namespace RollBack.src.ui {
                      // Ticks are 100 ns, so dividing by 1000 gives units of 0.1 ms. The threshold
                      // of 300 below is therefore 30 ms. For example, 450,000 ticks becomes 450,
                      // which passes.
-                     long usec = ((System.DateTime.Now.Ticks - this.m_progressIndicatorLastUpdate.Ticks) 
-                             / 1000L);
+                     long usec = (System.DateTime.Now.Ticks - this.m_progressIndicatorLastUpdate.Ticks) 
+                             / 1000L;
                      // Only on a change, because startProgressIndicator resets Value to 40 every
                      // time it runs.
                      if (runStatusChanged)
@@ -128,8 +128,6 @@ namespace RollBack.src.ui {
                      if (progressIndicatorStep > 0 && usec > 300) 
                      {
                           this.m_progressIndicatorLastUpdate = System.DateTime.Now;
-                          int upper = this.m_progressIndicator.Maximum;
-                         int lower = this.m_progressIndicator.Minimum;
                          int step = this.m_progressIndicator.Value + progressIndicatorStep;
                          // Setting Value outside Minimum..Maximum throws, so the bar wraps to
                          // Minimum instead. For example, Value 95 plus a step of 10 is 105, which
@@ -165,25 +163,13 @@ namespace RollBack.src.ui {
              long now = System.DateTime.Now.Ticks;
              // This is in milliseconds, so the stats refresh at most every 200 ms.
              // m_lastUpdateTime starts at DateTime.MinValue, so the first call always passes.
-             long usec = (((now - this.m_lastUpdateTime.Ticks)) / TimeSpan.TicksPerMillisecond);
-             if (usec > 200) 
+             long msec = (now - this.m_lastUpdateTime.Ticks) / TimeSpan.TicksPerMillisecond;
+             if (msec > 200) 
              {
                  this.m_lastUpdateTime = DateTime.Now;
                  this.m_statusText.Text = status;
                  BackupStatistics s = binfo.m_Statistics;
-                 long totalScanned =(s.m_fileStats.m_inProgress) 
-                             + s.m_fileStats.m_totalBytesScanned;
-                 long totalCopied = s.m_fileStats.m_totalBytesCopied;
-                 string summaryString = string.Format("Dirs: [{0,-5:D}]  Files: [{1,-6:D}]  Copied: " +
-                           "[{2:%s} of {3:%s}]   Total: [{4:%s}],   TotalScanned: [{5:%s}]",
-                         new System.Object[] {((s.m_dirStats.m_copied + s.m_dirStats.m_created)), 
-                                 ((s.m_fileStats.m_copied + s.m_fileStats.m_skipped)), 
-                                 AppUtils.toHumanReadableSize(s.m_fileStats.m_inProgress),
-                                 AppUtils.toHumanReadableSize(s.m_fileStats.m_currentSize),
-                                 AppUtils.toHumanReadableSize(totalCopied),
-                                 AppUtils.toHumanReadableSize(totalScanned)});
-
-                 // this is used in the run stas View:
+                 // this is used in the run stats View:
                  this.m_runStatsView.addToJobRunStats(s);
               }
         }
@@ -433,7 +419,7 @@ namespace RollBack.src.ui {
         private void m_advancedButton_Click(object sender, EventArgs e) 
         {
              EventHandler tmp = this.m_advancedButtonClickHandler;
-             if ((tmp != null))
+             if (tmp != null)
              {
                  tmp(sender, e);
              }
@@ -442,7 +428,7 @@ namespace RollBack.src.ui {
         private void pauseButton_Click(object sender, EventArgs e) 
         {
               EventHandler temp = this.m_pauseButtonClickHandler;
-             if ((temp != null))
+             if (temp != null)
              {
                  temp(sender, e);
              }

@@ -255,21 +255,21 @@ namespace RollBack.src.ui
             }
             else
             {
-                string for_date = "";
+                string resultText = "";
                 switch (m_backupJob.m_lastRunSuccess)
                 {
                     case BackupInfo.LastRunResult.FAILED:
-                        for_date = " Failed ";
+                        resultText = " Failed ";
                         break;
                     case BackupInfo.LastRunResult.FINISHED:
-                        for_date = " Success ";
+                        resultText = " Success ";
                         break;
                     case BackupInfo.LastRunResult.ABORTED:
-                        for_date = " Aborted by user";
+                        resultText = " Aborted by user";
                         break;
                 }
                 // For any result not listed in the switch the parentheses hold only a space.
-                lastRunResultString = job.m_lastRunAttempted.ToString() + " (" + for_date + ")";
+                lastRunResultString = job.m_lastRunAttempted.ToString() + " (" + resultText + ")";
             }
             return lastRunResultString;
         }
@@ -284,7 +284,6 @@ namespace RollBack.src.ui
         {
             BackupStatistics bStats = bInfo.m_Statistics;
             CurrentOperation currentOperation = bStats.m_operation;
-            BackupJob job = this.getBackupJob();
             String rightPaneMsg = bStats.m_operationMsg;
 
             this.logStatusUpdate(bInfo);

@@ -267,7 +267,6 @@ namespace RollBack.src.ui
             if (selectedTab != null)
             {
                 AdvancedDialogForm form = new AdvancedDialogForm();
-                JobSchedule schedInfo = selectedTab.getBackupJob().m_JobSchedule;
                 form.updateForm(selectedTab, selectedTab.getBackupJob(), false);                
                 // Display action copy/pop-up dialog                
                 DialogResult res = form.ShowDialog();                
@@ -332,8 +331,8 @@ namespace RollBack.src.ui
                     {
                         // Both path lists are rebuilt from the list views, so the UI state
                         // replaces whatever the job held before.
-                        job.updateBackupPathList(toStringList(tab.m_FileList.m_backupList));
-                        job.m_RestorePathList = toStringList(tab.m_FileList.m_restoreList);                        
+                        job.updateBackupPathList(toBackupItemList(tab.m_FileList.m_backupList));
+                        job.m_RestorePathList = toBackupItemList(tab.m_FileList.m_restoreList);                        
                         // Jobs are saved in tab order, and tabs without a job are left out of the
                         // file.
                         jobList.Add(job);
@@ -362,7 +361,7 @@ namespace RollBack.src.ui
         /// <summary>
         /// Converts a ListViewItem list to BackupItem list
         /// </summary>        
-        private List<BackupItem> toStringList(List<ListViewItem> inputList)
+        private List<BackupItem> toBackupItemList(List<ListViewItem> inputList)
         {
             List<BackupItem> outputList = new List<BackupItem>();
             foreach (ListViewItem item in inputList)

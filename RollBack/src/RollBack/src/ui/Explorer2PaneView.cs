@@ -189,7 +189,7 @@ namespace RollBack.src.ui
             m_leftPanel.Name = "driveLister";
             m_leftPanel.Size = new Drawing.Size(190, 429);
             m_leftPanel.TabIndex = 0;
-            m_leftPanel.AddTreeViewDelegate(treeView1_AfterSelect);
+            m_leftPanel.AddTreeViewDelegate(leftPanelAfterSelect);
             m_leftPanel.addKeyEventHandler(leftPanelKeyHandler);
             m_leftPanel.addMouseDownHandler(treeNodeClickEventHandler);
             // 
@@ -215,7 +215,7 @@ namespace RollBack.src.ui
             ResumeLayout(false);
         }
 
-        public void treeView1_AfterSelect(Object sender, TreeViewEventArgs e)
+        public void leftPanelAfterSelect(Object sender, TreeViewEventArgs e)
         {
             TreeNode curr = m_leftPanel.getSelectedNode();
             if (curr != null)

@@ -157,7 +157,7 @@ namespace RollBack.src.ui
             RollBackUI.RollbackUI.Default.ExplorerAndBackupJobsSplitter2Height = m_splitContainer.SplitterDistance;
         }
 
-        void tabControl1_Selected(object sender, TabControlEventArgs e)
+        void m_explorerTabControl_Selected(object sender, TabControlEventArgs e)
         {
             TabControl tc = (TabControl)sender;
             BackupJob job = m_backupSetComposite.getSelectedBackupJob();
@@ -329,10 +329,8 @@ namespace RollBack.src.ui
                         }
                         // The e-mail is queued on the runner's task thread so the UI thread does
                         // not wait on SMTP.
-                        BackupRestoreRunner.Task task = jobFinished;
-
                         // defer user  notification to email thread
-                        m_backupRestoreRunner.addTask(task);
+                        m_backupRestoreRunner.addTask(jobFinished);
                         if (bInfo.isInteractiveBackup())
                         {
                             JobFinishedDialog dialog = new JobFinishedDialog();
@@ -393,15 +391,14 @@ namespace RollBack.src.ui
             {
                 string subject = "Backup Job '" + job.m_Id.m_Name + "' Finished";
                 string detailMsg = " ' for job '" + job.m_Id.m_Name + "'";
-                BackupStatistics stats = bInfo.m_Statistics;
                 string msg = bInfo.createJobEndStatus();
                 string fileList = bInfo.createItemList();
                 string dirList = bInfo.createRecentlyCreatedDirectoryList();
-                string stas = bInfo.createStatsHtmlTable();
-                string ft = bInfo.createFileTypesHtmlTable();
+                string statsTable = bInfo.createStatsHtmlTable();
+                string fileTypesTable = bInfo.createFileTypesHtmlTable();
                 // The body order is: end status, a blank line, item list, directory list, stats
                 // table, a blank line, file type table.
-                msg += "<BR><BR>" + fileList + dirList + stas + "<BR><BR>" + ft;
+                msg += "<BR><BR>" + fileList + dirList + statsTable + "<BR><BR>" + fileTypesTable;
                 log.Info("Emailing: " + msg);
                 // Each address is sent separately, so one failure does not keep the others from
                 // getting the e-mail. An error dialog is shown only for interactive runs.
@@ -778,7 +775,7 @@ namespace RollBack.src.ui
             this.m_explorerTabControl.ShowToolTips = true;
             this.m_explorerTabControl.Size = new System.Drawing.Size(891, 270);
             this.m_explorerTabControl.TabIndex = 0;
-            this.m_explorerTabControl.Selected += new System.Windows.Forms.TabControlEventHandler(this.tabControl1_Selected);
+            this.m_explorerTabControl.Selected += new System.Windows.Forms.TabControlEventHandler(this.m_explorerTabControl_Selected);
             // 
             // m_welcomeTab
             // 

@@ -8,7 +8,7 @@ using System.ComponentModel;
 namespace RollBack.src.ui
 {
     /// <summary>
-    /// Folder tree pane. Drags carry text of the form "&lt;hash&gt;, &lt;path&gt;", where
+    /// Folder tree pane. Drags carry text of the form "&lt;hash&gt;|&lt;path&gt;", where
     /// &lt;hash&gt; is this tree's GetHashCode(), so a drop target can tell which control the drag
     /// started in.
     /// </summary>
@@ -74,7 +74,7 @@ namespace RollBack.src.ui
                 m_explorerViewData.m_leftData.expandNode(curr, isTopLevelDir, m_explorerViewData);
             }
 
-            curr.ImageIndex = ((int)ImageResources.Indexes.m_folderIconClosed);
+            curr.ImageIndex = ImageResources.Indexes.m_folderIconClosed;
         }
 
         public TreeNode RefreshRootNode(int levelsToExpand)
@@ -85,7 +85,7 @@ namespace RollBack.src.ui
                 m_leftTreeView.Nodes.Clear();
                 // Both key and text are RootDisplayNode; getCDriveNode relies on the key.
                 TreeNode n = m_leftTreeView.Nodes.Add(m_explorerViewData.RootDisplayNode, m_explorerViewData.RootDisplayNode);
-                n.ImageIndex = ((int)ImageResources.Indexes.m_folderIconClosed);
+                n.ImageIndex = ImageResources.Indexes.m_folderIconClosed;
                 m_explorerViewData.m_leftData.expandNode(n, true, m_explorerViewData);
                 updateParentAndChildren(n);
 
@@ -104,7 +104,7 @@ namespace RollBack.src.ui
                             rootTreeNode.Expand();
                             m_leftTreeView.Select();
                             m_leftTreeView.SelectedNode = rootTreeNode;
-                            m_leftTreeView.SelectedNode.ImageIndex = ((int)ImageResources.Indexes.m_folderIconClosed);
+                            m_leftTreeView.SelectedNode.ImageIndex = ImageResources.Indexes.m_folderIconClosed;
                         }
                     }
                 }
@@ -123,7 +123,7 @@ namespace RollBack.src.ui
         /// </summary>
         private void updateParentAndChildren(TreeNode tn)
         {
-            tn.ImageIndex = ((int)ImageResources.Indexes.m_folderIconClosed);
+            tn.ImageIndex = ImageResources.Indexes.m_folderIconClosed;
 
             if (m_leftTreeView is ThreeStateTreeView)
             {
@@ -143,7 +143,7 @@ namespace RollBack.src.ui
             return m_leftTreeView.SelectedNode;
         }
 
-        private void listView1_ItemDrag(object sender, ItemDragEventArgs e)
+        private void m_leftTreeView_ItemDrag(object sender, ItemDragEventArgs e)
         {
             // Set the drag data to the drag text.
             if (m_explorerViewData.m_leftData.m_allowDrag)
@@ -193,7 +193,7 @@ namespace RollBack.src.ui
             return result;
         }
 
-        private void listView1_DragEnter(object sender, DragEventArgs e)
+        private void m_leftTreeView_DragEnter(object sender, DragEventArgs e)
         {
             if (m_explorerViewData.m_leftData.m_allowDrop)
             {
@@ -273,12 +273,12 @@ namespace RollBack.src.ui
             }
         }
 
-        private void listView1_DragLeave(object sender, EventArgs e)
+        private void m_leftTreeView_DragLeave(object sender, EventArgs e)
         {
             base.OnDragLeave(e);
         }
 
-        private void listView1_DragDrop(object sender, DragEventArgs e)
+        private void m_leftTreeView_DragDrop(object sender, DragEventArgs e)
         {
             string[] data = GetDragData(sender, e);
             if (data != null)
@@ -313,10 +313,10 @@ namespace RollBack.src.ui
             m_leftTreeView.Name = "treeView1";
             m_leftTreeView.Size = new System.Drawing.Size(277, 333);
             m_leftTreeView.TabIndex = 1;
-            m_leftTreeView.DragDrop += new DragEventHandler(listView1_DragDrop);
-            m_leftTreeView.DragEnter += new DragEventHandler(listView1_DragEnter);
-            m_leftTreeView.DragLeave += new EventHandler(listView1_DragLeave);
-            m_leftTreeView.ItemDrag += new ItemDragEventHandler(listView1_ItemDrag);
+            m_leftTreeView.DragDrop += new DragEventHandler(m_leftTreeView_DragDrop);
+            m_leftTreeView.DragEnter += new DragEventHandler(m_leftTreeView_DragEnter);
+            m_leftTreeView.DragLeave += new EventHandler(m_leftTreeView_DragLeave);
+            m_leftTreeView.ItemDrag += new ItemDragEventHandler(m_leftTreeView_ItemDrag);
             // 
             // DriveLister
             // 

@@ -29,7 +29,7 @@ namespace RollBack.src.ui
             ContextMenu = new ContextMenu();
         }
 
-        private void listView1_ItemDrag(object sender, ItemDragEventArgs e)
+        private void m_fileListView_ItemDrag(object sender, ItemDragEventArgs e)
         {
             // Set the drag data to the drag text.
             if (m_explorerViewData.m_rightData.m_allowDrag)
@@ -63,7 +63,7 @@ namespace RollBack.src.ui
             return data;
         }
 
-        private void listView1_DragEnter(object sender, DragEventArgs e)
+        private void m_fileListView_DragEnter(object sender, DragEventArgs e)
         {
             if (m_explorerViewData.m_rightData.m_allowDrop)
             {
@@ -144,7 +144,7 @@ namespace RollBack.src.ui
             }
         }
 
-        private void listView1_DragDrop(object sender, DragEventArgs e)
+        private void m_fileListView_DragDrop(object sender, DragEventArgs e)
         {
             if (m_explorerViewData.m_rightData.m_allowDrop)
             {
@@ -463,9 +463,9 @@ namespace RollBack.src.ui
             m_fileListView.UseCompatibleStateImageBehavior = false;
             m_fileListView.View = View.Details;
             m_fileListView.ItemChecked += m_fileListView_ItemChecked;
-            m_fileListView.ItemDrag += new ItemDragEventHandler(listView1_ItemDrag);
-            m_fileListView.DragDrop += new DragEventHandler(listView1_DragDrop);
-            m_fileListView.DragEnter += new DragEventHandler(listView1_DragEnter);
+            m_fileListView.ItemDrag += new ItemDragEventHandler(m_fileListView_ItemDrag);
+            m_fileListView.DragDrop += new DragEventHandler(m_fileListView_DragDrop);
+            m_fileListView.DragEnter += new DragEventHandler(m_fileListView_DragEnter);
             // 
             // DriveAndFilePanel
             // 

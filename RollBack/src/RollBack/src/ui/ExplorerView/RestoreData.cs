@@ -33,37 +33,37 @@ namespace RollBack.src.ui.ExplorerView
             {
                 // A direct cast throws if edata is another ExplorerData type; the null check only
                 // covers a null argument.
-                RestoreData dlg = (RestoreData)edata;
-                if (dlg != null)
+                RestoreData restoreData = (RestoreData)edata;
+                if (restoreData != null)
                 {
-                    string restoreDir = dlg.m_restoreDir;
+                    string restoreDir = restoreData.m_restoreDir;
                     if (restoreDir != null)
                     {
                         TreeNode node = (TreeNode)data;
                         node.Nodes.Clear();
 
-                        expandDir(node, dlg, restoreDir);
+                        expandDir(node, restoreData, restoreDir);
                     }
                 }                
             }
 
             protected override void expandDir(TreeNode curr, ExplorerData edata, String startDir)
             {
-                RestoreData dlg = (RestoreData)edata;
+                RestoreData restoreData = (RestoreData)edata;
 
-                if (dlg != null)
+                if (restoreData != null)
                 {
-                    string restoreDir = dlg.m_restoreDir;
+                    string restoreDir = restoreData.m_restoreDir;
                     // Nodes whose path is shorter than the root display path keep the bare restore
                     // folder.
-                    if (curr.FullPath.Length >= dlg.RootDisplayNodePath.Length)
+                    if (curr.FullPath.Length >= restoreData.RootDisplayNodePath.Length)
                     {
                         // Maps the displayed tree path onto disk by stripping the root display
                         // prefix, e.g. root "Restore", node "Restore\Docs\A" gives m_restoreDir +
                         // "\\\Docs\A"; the remainder keeps its leading separator.
-                        restoreDir = dlg.m_restoreDir + "\\" + curr.FullPath.Substring(dlg.RootDisplayNodePath.Length);
+                        restoreDir = restoreData.m_restoreDir + "\\" + curr.FullPath.Substring(restoreData.RootDisplayNodePath.Length);
                     }
-                    base.expandDir(curr, dlg, restoreDir);
+                    base.expandDir(curr, restoreData, restoreDir);
                 }                
             }
         }
@@ -81,12 +81,12 @@ namespace RollBack.src.ui.ExplorerView
             public override List<ListViewItem> expandNode(ExplorerData edata, string dir, bool checkAll)
             {
                 List<ListViewItem> children = new List<ListViewItem>();
-                RestoreData dlg = (RestoreData)edata;
-                if (dlg != null)
+                RestoreData restoreData = (RestoreData)edata;
+                if (restoreData != null)
                 {
                     // dir is relative to the restore folder, so it is joined with a backslash
                     // before listing.
-                    string fullpath = dlg.m_restoreDir + "\\" + dir;
+                    string fullpath = restoreData.m_restoreDir + "\\" + dir;
 
                     children = base.expandNode(edata, fullpath, checkAll);                    
                 }
@@ -97,12 +97,12 @@ namespace RollBack.src.ui.ExplorerView
             {
                 string startDir = "";
 
-                RestoreData dlg = (RestoreData)edata;
-                if (dlg != null)
+                RestoreData restoreData = (RestoreData)edata;
+                if (restoreData != null)
                 {
                     // Returns an empty string when no RestoreData is given, otherwise the restore
                     // folder with a trailing backslash.
-                    startDir = dlg.m_restoreDir + "\\";                    
+                    startDir = restoreData.m_restoreDir + "\\";                    
                 }
 
                 return startDir;
